@@ -1,8 +1,6 @@
-using System.Buffers;
 using System.Numerics;
 using Solribex.Apresentacao.Engine3D.Geometry;
 using Solribex.Apresentacao.Engine3D.Renderer;
-using Solribex.Mathematics.Community.Model;
 using Solribex.Mathematics.Infraestrutura.KDTree.Constrained.SinglePrecision;
 using Solribex.Mathematics.Model.Drawing;
 using Solribex.Mathematics.Model.Geometry.SinglePrecision;
@@ -570,9 +568,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         }
 
         /// <summary>
-        /// Clear resets storage and the tree but not the draw buffers, the preview lists or
-        /// lastSearchedPosition, so the old result stays on screen until the position moves far
-        /// enough.
+        /// Clear resets storage, the tree and lastSearchedPosition, so the next draw searches the
+        /// emptied tree again. The draw buffers and the preview lists are kept until then.
         /// </summary>
         public void Clear()
         {
@@ -593,6 +590,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
             }
 
             vertexPosition = 0;
+            lastSearchedPosition.Reset();
         }
 
         public float GetPaintSize()
@@ -659,7 +657,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
             }
         }
 
-        public KdTreePonitElement(Point2D position, uint firstIndex)
+        public KdTreePonitElement(Point2D position, uint firstIndex) : base(position)
         {
             this.position = position;
             this.firstIndex = firstIndex;
@@ -682,7 +680,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
             }
         }
 
-        public KdTreeQuadElement(Point2D pointIndex, uint firstIndex)
+        public KdTreeQuadElement(Point2D pointIndex, uint firstIndex) : base(pointIndex)
         {
             this.pointIndex = pointIndex;
             this.firstIndex = firstIndex;
@@ -715,7 +713,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
             }
         }
 
-        public KdTreePolygonElement(Point2D pointIndex, uint firstVertex, uint vertexCount)
+        public KdTreePolygonElement(Point2D pointIndex, uint firstVertex, uint vertexCount) : base(pointIndex)
         {
             this.pointIndex = pointIndex;
             this.firstVertex = firstVertex;

@@ -4,11 +4,7 @@ using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Dispositi
 using Solribex.Maquina.Mensagens.ModuloControlador.Sensores.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarme.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarmeResumido.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasAcumulada.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasAcumuladaResumida.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasIntermitente.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasIntermitenteResumida.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriaPontual.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasPontualResumida.Dados;
 using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Controladores;
@@ -20,15 +16,11 @@ using System.Collections.ObjectModel;
 using SinglePrecision = Solribex.Mathematics.Model.Geometry.SinglePrecision;
 using Solribex.Mathematics.Model.Dimensions.PlaneAngle;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDeTrabalho.Dados;
-using Solribex.Apresentacao.Engine3D;
 using Silk.NET.OpenGLES;
 using Solribex.Apresentacao.Engine3D.Renderer;
-using static System.Formats.Asn1.AsnWriter;
 using Solribex.Apresentacao.Engine3D.Util;
 using Arch.Core;
-using Arch.Relationships;
 using Arch.Core.Extensions;
-using Arch.Core.Utils;
 
 namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 {
@@ -46,6 +38,17 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
             AlarmNotificationSummarized
         }
 
+        private readonly object AtualizaMapa = new();
+
+        /// <summary>
+        /// The first position seen becomes the reference that every later position is measured from.
+        /// </summary>
+        private void UpdateReferencePositionIfNull(Position2D position)
+        {
+            if (currentReferencePosition == null)
+                currentReferencePosition = new UtmZoneRelative(position);
+        }
+
         /// <summary>
         /// Looks up the applying device in the task configuration and drops the message if that
         /// device is not part of it. The lookup runs under the AtualizaMapa lock, but the plotting
@@ -55,7 +58,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         {
             lock (AtualizaMapa)
             {
-                DispositivoTrabalhandoPorAplicacao? disposDispositivo = cacConfiguracaoTarefa.DispositivosTrabalhandoPorAplicacao.FirstOrDefault(disp => disp.Identidade == telemetriaPontualResumida.Identidade.IdentidadeDispositivoAplicando);
+                DispositivoTrabalhandoPorAplicacao? disposDispositivo = DispositivosTrabalhandoPorAplicacao.FirstOrDefault(disp => disp.Identidade == telemetriaPontualResumida.Identidade.IdentidadeDispositivoAplicando);
                 if (disposDispositivo == null)
                 {
                     return;
@@ -68,9 +71,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                         // this device, even though the device passed the configuration check.
                         KdTreeLayer layer = layersTelemetryPunctualSummarized[telemetriaPontualResumida.Identidade.IdentidadeDispositivoAplicando];
                         // The reading shown is the one whose sensor matches the device's punctual
-                        // telemetry sensor. If no reading matches, the point is still plotted with
-                        // value 0.
-                        ValorSensor? sensor = telemetriaPontualResumida.ColecaoValorSensor.ListaSensores.FirstOrDefault(sensor => sensor.IdentidadeSensor == disposDispositivo.ColecaoTelemetriaPontual.IdentidadeSensor);
+                        // summarized telemetry sensor. If no reading matches, the point is still
+                        // plotted with value 0.
+                        ValorSensor? sensor = telemetriaPontualResumida.ColecaoValorSensor.ListaSensores.FirstOrDefault(sensor => sensor.IdentidadeSensor == disposDispositivo.ColecaoTelemetriaPontualResumida.IdentidadeSensor);
                         // A summarized message carries a whole geometry, so every position in it
                         // becomes its own point with the same value.
                         foreach (var p in telemetriaPontualResumida.Geometria)
@@ -105,7 +108,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         {
             lock (AtualizaMapa)
             {
-                DispositivoTrabalhandoPorAplicacao? disposDispositivo = cacConfiguracaoTarefa.DispositivosTrabalhandoPorAplicacao.FirstOrDefault(disp => disp.Identidade == apontamentoAlarme.Identidade.IdentidadeDispositivoAplicando);
+                DispositivoTrabalhandoPorAplicacao? disposDispositivo = DispositivosTrabalhandoPorAplicacao.FirstOrDefault(disp => disp.Identidade == apontamentoAlarme.Identidade.IdentidadeDispositivoAplicando);
                 if (disposDispositivo == null)
                 {
                     return;
@@ -136,7 +139,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         {
             lock (AtualizaMapa)
             {
-                DispositivoTrabalhandoPorAplicacao? disposDispositivo = cacConfiguracaoTarefa.DispositivosTrabalhandoPorAplicacao.FirstOrDefault(disp => disp.Identidade == apontamentoAlarmeResumido.Identidade.IdentidadeDispositivoAplicando);
+                DispositivoTrabalhandoPorAplicacao? disposDispositivo = DispositivosTrabalhandoPorAplicacao.FirstOrDefault(disp => disp.Identidade == apontamentoAlarmeResumido.Identidade.IdentidadeDispositivoAplicando);
                 if (disposDispositivo == null)
                 {
                     return;

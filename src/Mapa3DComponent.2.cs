@@ -2,7 +2,6 @@ using Arch.Core;
 using Arch.Core.Extensions;
 using Arch.Relationships;
 using Avalonia;
-using Silk.NET.OpenGLES;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -11,42 +10,15 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Numerics;
-using Solribex.Aplicacao.Engine3D.Figures;
 using Solribex.Apresentacao.Engine3D;
-using Solribex.Apresentacao.Engine3D.Graphics.Figures;
 using Solribex.Apresentacao.Engine3D.Renderer;
 using Solribex.Apresentacao.Engine3D.SceneComponents.Components;
-using Solribex.Apresentacao.Graficos.Cobertura;
 using Solribex.Apresentacao.Graficos.Implementacao3D;
-using Solribex.Apresentacao.Graficos.Shapes;
-using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-using Solribex.Maquina.Cadastro.Dominioes.DominioCapacidade.ModuloBase.Trabalhos.Dados;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.NotificacoesTrabalho;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Controladores;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.SessaoCultura;
-using Solribex.Maquina.Cadastro.Mapas3D.Objetos;
-using Solribex.Maquina.Cadastro.Mapas3D.Primitives;
-using Solribex.Maquina.Cadastro.Mensagens.ModuloBase.Mapa;
-using Solribex.Maquina.Cadastro.Modulos.Mensagens.ModuloDeCapacidade;
-using Solribex.Maquina.Cadastro.Modulos.Mensagens.ModuloDeControladores;
 using Solribex.Mathematics.Model.Geographic;
-using Solribex.Maquina.Implementos.Colecao.Dominioes.ModuloCapacidade.Trabalho.ShapesLinha.Mensagens;
-using Solribex.Maquina.Mensagens.ModuloTelemetria.Mensagens;
-using Solribex.Maquina.Mensagens.ModuloControlador;
 using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosAplicando.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
-using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosTelemetreando.Dados;
-using Solribex.Maquina.Implementos.Colecao.Dominioes.ModuloCapacidade.Trabalho.ShapesPoligono.Mensagens;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
-using Solribex.Maquina.Embarcado.Componentes.Mensagens;
-using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloCapacidade;
-using static Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao.ColecaoTelemetriaIntermitente;
-using static Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao.ColecaoTelemetriaIntermitenteResumida;
-using static Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao.ColecaoTelemetriaPontualResumida;
-using static Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao.ColecaoTelemetriaPontual;
-using static Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao.ColecaoTelemetriaContinua;
-using static Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao.ColecaoTelemetriaContinuaResumida;
 
 namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 {
@@ -314,6 +286,11 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
         #region CONTROLADORES IMPLEMENTO
 
+        private List<LineData> dataAux3d = new();
+        private PersistentDrawer persistentDrawer = new();
+        private PersistentDrawerConfig persistentDrawerConfig = new();
+        private Device device = new();
+
         public ObservableCollection<Controlador>? Implements
         {
             get => collectionControlador;
@@ -327,7 +304,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         {
             functionQueue.Enqueue(() =>
             {
-                int index = controlador.Identidade;
+                var index = controlador.Identidade;
 
                 // Each implement tracks exactly 32 section flags, all starting as not working.
                 // Section indices of 32 or more have no slot.
@@ -375,6 +352,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 // gone.
                 scene.Remove(implements[controlador.Identidade]);
                 implements.Remove(controlador.Identidade);
+                implementsStatus.Remove(controlador.Identidade);
             });
         }
 
@@ -391,6 +369,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 }
 
                 implements.Clear();
+                implementsStatus.Clear();
                 return;
             });
         }
@@ -405,6 +384,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 }
 
                 implements.Clear();
+                implementsStatus.Clear();
                 return;
             });
         }

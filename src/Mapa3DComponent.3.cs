@@ -1,32 +1,19 @@
-using Solribex.Apresentacao.Engine3D.Components;
-using Solribex.Apresentacao.Engine3D.Geometry;
 using Solribex.Apresentacao.Engine3D.Renderer;
-using Solribex.Apresentacao.Engine3D.Resources;
 using Solribex.Apresentacao.Engine3D.SceneComponents.Components;
-using Solribex.Apresentacao.Graficos.Runtime;
-using Solribex.Dominio.Entidades.Direcionamentos;
-using Solribex.Dominio.Mensagens.Trabalhos.Dados;
-using Solribex.Dominio.Mensagens.Veiculos.Implementos;
-using Solribex.Dominio.Mensagens.Veiculos.Tratores;
 using Solribex.Mathematics.Model.Drawing;
 using Solribex.Mathematics.Model.Geographic;
 using Solribex.Mathematics.Model.Geometry;
-using Solribex.Mathematics.Model.Geometry.DoublePrecision;
 using Solribex.Mathematics.Model.Geometry.SinglePrecision;
-using Solribex.Mathematics.Model.Units;
-using Solribex.Mathematics.Numerics;
 using Arch.Core;
 using Arch.Core.Extensions;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Numerics;
-using Solribex.Mathematics.Model.Geometry.LinearAlgebra;
 using System.Collections.Specialized;
 using System;
 
 using Point2D = Solribex.Mathematics.Model.Geometry.SinglePrecision.Point2D;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
-using Solribex.Apresentacao.Graficos.MapaShape;
 using Coluna = Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados.ColunaSelecionada;
 using DataSensors = Solribex.Apresentacao.Graficos.MapaShape.Sensors;
 
@@ -320,7 +307,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
 	public void ChangePoint(int index, Position2D position, int lineIdex)
 	{
-		circles[index].Geometrys[lineIdex] = Position2DToCricle3D(position, circles[index].Geometrys[lineIdex].Radius, circles[index].Geometrys[lineIdex].Color.W);
+		circles[index].Geometrys[lineIdex] = Position2DToCricle3D(position, circles[index].Geometrys[lineIdex].Radius, circles[index].Geometrys[lineIdex].Color.X);
 	}
 
 	public void RemovePointLayer(int index)
@@ -436,10 +423,10 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 	{
 		var paint = new Paint(
 			lines[index].Geometrys[lineIdex].Thickness,
-			new Color((int)(255.999 * lines[index].Geometrys[lineIdex].Color.W),
-					  (int)(255.999 * lines[index].Geometrys[lineIdex].Color.X),
+			new Color((int)(255.999 * lines[index].Geometrys[lineIdex].Color.X),
 					  (int)(255.999 * lines[index].Geometrys[lineIdex].Color.Y),
-					  (int)(255.999 * lines[index].Geometrys[lineIdex].Color.Z)));
+					  (int)(255.999 * lines[index].Geometrys[lineIdex].Color.Z),
+					  (int)(255.999 * lines[index].Geometrys[lineIdex].Color.W)));
 
 		// Only the geometry at lineIdex changes. Its thickness and colour come from the geometry
 		// it replaces.

@@ -1,22 +1,14 @@
-using Arch.Core;
 using Arch.Core.Extensions;
-using System.Collections.ObjectModel;
 using Solribex.Apresentacao.Engine3D;
-using Solribex.Apresentacao.Engine3D.Cameras;
 using Solribex.Apresentacao.Engine3D.Geometry;
-using Solribex.Apresentacao.Engine3D.Layers;
 using Solribex.Apresentacao.Engine3D.Renderer;
 using Solribex.Apresentacao.Engine3D.SceneComponents.Components;
 using Solribex.Apresentacao.Graficos.MapaShape;
 using Solribex.Mathematics.Model.Geographic;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
-using Solribex.Apresentacao.Engine3D.Configurations;
 using System.Numerics;
-using Avalonia.Input;
-using Solribex.Apresentacao.Engine3D.Texturas;
 using Solribex.Mathematics.Model.Drawing;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Combinacoes.Dados;
 using System;
 
 namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia;
@@ -32,14 +24,15 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
         var sensorData = informacaoShapePoligono.Poligonos.Select(x => new Sensors([x.Coluna1, x.Coluna2, x.Coluna3, x.Coluna4, x.Coluna5]));
 
         // Maps the chosen column to a slot in the five-value Sensors array; any other selection
-        // falls back to slot 0 (Coluna1). For example Coluna3 reads SensorsValue[3], the fourth
+        // falls back to slot 0 (Coluna1). For example Coluna3 reads SensorsValue[2], the third
         // value.
         int index = informacaoShapePoligono.Coluna switch
         {
-            ColunaSelecionada.Coluna1 => 1,
-            ColunaSelecionada.Coluna2 => 2,
-            ColunaSelecionada.Coluna3 => 3,
-            ColunaSelecionada.Coluna4 => 4,
+            ColunaSelecionada.Coluna1 => 0,
+            ColunaSelecionada.Coluna2 => 1,
+            ColunaSelecionada.Coluna3 => 2,
+            ColunaSelecionada.Coluna4 => 3,
+            ColunaSelecionada.Coluna5 => 4,
             _ => 0,
         };
 
@@ -74,10 +67,11 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
         int i = informacaoShapePoligono.Coluna switch
         {
-            ColunaSelecionada.Coluna1 => 1,
-            ColunaSelecionada.Coluna2 => 2,
-            ColunaSelecionada.Coluna3 => 3,
-            ColunaSelecionada.Coluna4 => 4,
+            ColunaSelecionada.Coluna1 => 0,
+            ColunaSelecionada.Coluna2 => 1,
+            ColunaSelecionada.Coluna3 => 2,
+            ColunaSelecionada.Coluna4 => 3,
+            ColunaSelecionada.Coluna5 => 4,
             _ => 0,
         };
 
@@ -252,7 +246,11 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
         var disp = DispositivosTrabalhandoPorAplicacao.First(e => e.Identidade == telemetriaPontual.Identidade.IdentidadeDispositivoAplicando);
         functionQueue.Enqueue(() =>
         {
-            
+            var layer = layersTelemetryPunctual[telemetriaPontual.Identidade.IdentidadeDispositivoAplicando];
+            var sensor = telemetriaPontual.ColecaoValorSensor.ListaSensores.FirstOrDefault(sensor => sensor.IdentidadeSensor == disp.ColecaoTelemetriaPontual.IdentidadeSensor);
+            var position = Position2DToVector3(telemetriaPontual.Geometria);
+
+            layer.AddPoint(new Vector2(position.X, position.Z), layer.GetPaintSize() * dataScale, sensor is null ? 0f : sensor.Valor);
         });
     }
 
@@ -262,7 +260,15 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
         var disp = DispositivosTrabalhandoPorAplicacao.First(e => e.Identidade == telemetriaPontualResumida.Identidade.IdentidadeDispositivoAplicando);
         functionQueue.Enqueue(() =>
         {
-           
+            var layer = layersTelemetryPunctualSummarized[telemetriaPontualResumida.Identidade.IdentidadeDispositivoAplicando];
+            var sensor = telemetriaPontualResumida.ColecaoValorSensor.ListaSensores.FirstOrDefault(sensor => sensor.IdentidadeSensor == disp.ColecaoTelemetriaPontualResumida.IdentidadeSensor);
+
+            foreach (var geometria in telemetriaPontualResumida.Geometria)
+            {
+                var position = Position2DToVector3(geometria);
+
+                layer.AddPoint(new Vector2(position.X, position.Z), layer.GetPaintSize() * dataScale, sensor is null ? 0f : sensor.Valor);
+            }
         });
     }
 
@@ -272,7 +278,11 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
         var disp = DispositivosTrabalhandoPorAplicacao.First(e => e.Identidade == apontamentoAlarme.Identidade.IdentidadeDispositivoAplicando);
         functionQueue.Enqueue(() =>
         {
-            
+            var layer = layersAlarmNotification[apontamentoAlarme.Identidade.IdentidadeDispositivoAplicando];
+            var sensor = apontamentoAlarme.ColecaoValorSensor.ListaSensores.FirstOrDefault(sensor => sensor.IdentidadeSensor == disp.ColecaoApontamentoAlarme.IdentidadeSensor);
+            var position = Position2DToVector3(apontamentoAlarme.Geometria);
+
+            layer.AddPoint(new Vector2(position.X, position.Z), layer.GetPaintSize() * dataScale, sensor is null ? 0f : sensor.Valor);
         });
     }
 
@@ -282,7 +292,10 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
         DispositivoTrabalhandoPorAplicacao disp = DispositivosTrabalhandoPorAplicacao.First(e => e.Identidade == apontamentoAlarmeResumido.Identidade.IdentidadeDispositivoAplicando);
         functionQueue.Enqueue(() =>
         {
-            
+            var layer = layersAlarmNotificationSummarized[apontamentoAlarmeResumido.Identidade.IdentidadeDispositivoAplicando];
+            var position = Position2DToVector3(apontamentoAlarmeResumido.Geometria);
+
+            layer.AddPoint(new Vector2(position.X, position.Z), layer.GetPaintSize() * dataScale, apontamentoAlarmeResumido.Valor);
         });
     }
 
@@ -296,10 +309,11 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
         int i = informacaoShapePoligono.Coluna switch
         {
-            ColunaSelecionada.Coluna1 => 1,
-            ColunaSelecionada.Coluna2 => 2,
-            ColunaSelecionada.Coluna3 => 3,
-            ColunaSelecionada.Coluna4 => 4,
+            ColunaSelecionada.Coluna1 => 0,
+            ColunaSelecionada.Coluna2 => 1,
+            ColunaSelecionada.Coluna3 => 2,
+            ColunaSelecionada.Coluna4 => 3,
+            ColunaSelecionada.Coluna5 => 4,
             _ => 0,
         };
 

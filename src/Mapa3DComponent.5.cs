@@ -1,28 +1,17 @@
-using Arch.Core;
 using Arch.Core.Extensions;
 using Avalonia;
-using Solribex.Apresentacao.Engine3D;
-using Solribex.Apresentacao.Engine3D.Controllers;
 using Solribex.Apresentacao.Engine3D.Geometry;
 using Solribex.Apresentacao.Engine3D.Renderer;
-using Solribex.Apresentacao.Engine3D.Resources;
-using Solribex.Apresentacao.Engine3D.Scenes;
 using Solribex.Apresentacao.Engine3D.SceneComponents.Components;
 using Solribex.Mathematics.Model.Geographic;
+using System.Numerics;
 using Solribex.Mathematics.Model.Drawing;
-using Avalonia.Controls.Primitives;
-using Solribex.Mathematics.Infraestrutura.Extensions;
-using Solribex.Apresentacao.Engine3D.LighthingModel.Scriptable;
 using Solribex.Mathematics.Model.Geometry;
-using Color = Avalonia.Media.Color;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using Solribex.Apresentacao.Engine3D.Geometry.Model;
-using Solribex.Mathematics.Model.Geometry.SinglePrecision;
 using System.Linq;
-using Solribex.Apresentacao.Engine3D.Geometry.SinglePrecision3D;
 
 namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 {

@@ -11,6 +11,11 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia;
 
 public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposable
 {
+    private void OnUiThread(Action action)
+    {
+        Dispatcher.UIThread.Post(action);
+    }
+
     /// <summary>
     /// A collection changed in place raises CollectionChanged, which the property-changed handler
     /// subscribes to. Assigning a different collection instance goes through SetAndRaise, which

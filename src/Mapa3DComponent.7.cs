@@ -1,36 +1,14 @@
 using System.Collections.Specialized;
 using System.ComponentModel;
 
-using Avalonia.Controls;
-
-using SilkNetGL = Silk.NET.OpenGLES;
-
-using Solribex.Apresentacao.Engine3D.FramebufferObject;
 using Solribex.Apresentacao.Engine3D.Renderer;
 
-using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloAlarme;
-using Solribex.Maquina.Mensagens.ModuloEmbarcado;
 using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasContinua.Dados;
 
-using Solribex.Apresentacao.Graficos.Buffers;
-
-using Solribex.Dominio.Mensagens.Operacao;
-
-using Solribex.Mathematics;
-using Solribex.Mathematics.Model;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinua;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinuaResumida;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitente;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitenteResumida;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasApontamentoAlarme;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasApontamentoAlarmeResumido;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitenteResumida.Dados;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitente.Dados;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.Alarmes;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloApresentacao.Mapas3d;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloApresentacao.Mapas3d.Dados;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.Alarmes.Dados;
 
 namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia;
 public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposable
@@ -340,10 +318,8 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
                 break;
 
             case NotifyCollectionChangedAction.Reset:
-                // The sender is the Telemetrias list, so the cast to ColecaoTelemetriaContinua
-                // yields null unless that list is itself the collection. In that case nothing is
-                // cleared.
-                var colecao = sender as ColecaoTelemetriaContinua;
+                // The sender is the Telemetrias list, so the collection is the one that holds it.
+                var colecao = DispositivosTrabalhandoPorAplicacao?.Select(d => d.ColecaoTelemetriaContinua).FirstOrDefault(c => c.Telemetrias == sender);
                 if (colecao != null)
                 {
                     // This call runs directly on the raising thread, not through functionQueue,

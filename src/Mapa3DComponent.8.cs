@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using Solribex.Apresentacao.Engine3D.Renderer;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinuaResumida;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitente;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitenteResumida;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontual;
@@ -33,28 +32,11 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia {
                     }
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    Collection<ColecaoTelemetriaContinuaResumida> newInt = new Collection<ColecaoTelemetriaContinuaResumida>();
-                    if (e.NewItems != null) {
-                        foreach (var item in e.NewItems) {
-                            newInt.Add((ColecaoTelemetriaContinuaResumida)item);
-                        }
-                    }
-                    Collection<ColecaoTelemetriaContinuaResumida> oldInt = new Collection<ColecaoTelemetriaContinuaResumida>();
-                    if (e.OldItems != null) {
-                        foreach (var item in e.OldItems) {
-                            oldInt.Add((ColecaoTelemetriaContinuaResumida)item);
-                        }
-                    }
-                    var exceptInt = oldInt.Except(newInt);
-                    foreach (var item in exceptInt) {
-                    }
                     break;
-                // Reset carries no items, so the layer is found through the sender's Identidade
-                // and emptied as a whole.
+                // Reset carries no items, so the layer is found through the Identidade of the
+                // collection whose list raised the event, and emptied as a whole.
                 case NotifyCollectionChangedAction.Reset:
-                    // With "as", a sender of another type gives null and nothing is cleared,
-                    // instead of throwing.
-                    var collection = sender as ColecaoTelemetriaContinuaResumida;
+                    var collection = DispositivosTrabalhandoPorAplicacao?.Select(d => d.ColecaoTelemetriaContinuaResumida).FirstOrDefault(c => c.Telemetrias == sender);
                     if (collection != null) {
                         layersTelemetryContinuesSummarized[collection.Identidade].Clear();
                     }
@@ -138,25 +120,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia {
                     }
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    Collection<ColecaoTelemetriaIntermitente> newInt = new Collection<ColecaoTelemetriaIntermitente>();
-                    if (e.NewItems != null) {
-                        foreach (var item in e.NewItems) {
-                            newInt.Add((ColecaoTelemetriaIntermitente)item);
-                        }
-                    }
-                    Collection<ColecaoTelemetriaIntermitente> oldInt = new Collection<ColecaoTelemetriaIntermitente>();
-                    if (e.OldItems != null) {
-                        foreach (var item in e.OldItems) {
-                            oldInt.Add((ColecaoTelemetriaIntermitente)item);
-                        }
-                    }
-                    var exceptInt = oldInt.Except(newInt);
-                    foreach (var item in exceptInt) {
-                    }
                     break;
                 case NotifyCollectionChangedAction.Reset:
-                    // A sender of another type clears nothing.
-                    var collection = sender as ColecaoTelemetriaIntermitente;
+                    var collection = DispositivosTrabalhandoPorAplicacao?.Select(d => d.ColecaoTelemetriaIntermitente).FirstOrDefault(c => c.Telemetrias == sender);
                     if (collection != null) {
                         layersTelemetryIntermittent[collection.Identidade].Clear();
                     }
@@ -226,25 +192,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia {
                     }
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    Collection<ColecaoTelemetriaIntermitenteResumida> newInt = new Collection<ColecaoTelemetriaIntermitenteResumida>();
-                    if (e.NewItems != null) {
-                        foreach (var item in e.NewItems) {
-                            newInt.Add((ColecaoTelemetriaIntermitenteResumida)item);
-                        }
-                    }
-                    Collection<ColecaoTelemetriaIntermitenteResumida> oldInt = new Collection<ColecaoTelemetriaIntermitenteResumida>();
-                    if (e.OldItems != null) {
-                        foreach (var item in e.OldItems) {
-                            oldInt.Add((ColecaoTelemetriaIntermitenteResumida)item);
-                        }
-                    }
-                    var exceptInt = oldInt.Except(newInt);
-                    foreach (var item in exceptInt) {
-                    }
                     break;
                 case NotifyCollectionChangedAction.Reset:
-                    var collection = sender as ColecaoTelemetriaIntermitenteResumida;
-                    // Reached only when the sender is this collection type.
+                    var collection = DispositivosTrabalhandoPorAplicacao?.Select(d => d.ColecaoTelemetriaIntermitenteResumida).FirstOrDefault(c => c.Telemetrias == sender);
                     if (collection != null) {
                         layersTelemetryIntermittentSummarized[collection.Identidade].Clear();
                     }
@@ -313,25 +263,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia {
                     }
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    Collection<ColecaoTelemetriaPontual> newInt = new Collection<ColecaoTelemetriaPontual>();
-                    if (e.NewItems != null) {
-                        foreach (var item in e.NewItems) {
-                            newInt.Add((ColecaoTelemetriaPontual)item);
-                        }
-                    }
-                    Collection<ColecaoTelemetriaPontual> oldInt = new Collection<ColecaoTelemetriaPontual>();
-                    if (e.OldItems != null) {
-                        foreach (var item in e.OldItems) {
-                            oldInt.Add((ColecaoTelemetriaPontual)item);
-                        }
-                    }
-                    var exceptInt = oldInt.Except(newInt);
-                    foreach (var item in exceptInt) {
-                    }
                     break;
                 case NotifyCollectionChangedAction.Reset:
-                    var collection = sender as ColecaoTelemetriaPontual;
-                    // A sender of another type leaves every layer untouched.
+                    var collection = DispositivosTrabalhandoPorAplicacao?.Select(d => d.ColecaoTelemetriaPontual).FirstOrDefault(c => c.Telemetrias == sender);
                     if (collection != null) {
                         layersTelemetryPunctual[collection.Identidade].Clear();
                     }
@@ -399,24 +333,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia {
                     }
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    Collection<ColecaoTelemetriaPontualResumida> newInt = new Collection<ColecaoTelemetriaPontualResumida>();
-                    if (e.NewItems != null) {
-                        foreach (var item in e.NewItems) {
-                            newInt.Add((ColecaoTelemetriaPontualResumida)item);
-                        }
-                    }
-                    Collection<ColecaoTelemetriaPontualResumida> oldInt = new Collection<ColecaoTelemetriaPontualResumida>();
-                    if (e.OldItems != null) {
-                        foreach (var item in e.OldItems) {
-                            oldInt.Add((ColecaoTelemetriaPontualResumida)item);
-                        }
-                    }
-                    var exceptInt = oldInt.Except(newInt);
-                    foreach (var item in exceptInt) {
-                    }
                     break;
                 case NotifyCollectionChangedAction.Reset:
-                    var collection = sender as ColecaoTelemetriaPontualResumida;
+                    var collection = DispositivosTrabalhandoPorAplicacao?.Select(d => d.ColecaoTelemetriaPontualResumida).FirstOrDefault(c => c.Telemetrias == sender);
                     // Clears only the layer of the sending collection. The other layer maps are
                     // not touched.
                     if (collection != null) {

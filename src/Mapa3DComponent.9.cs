@@ -2,46 +2,22 @@ using Arch.Core;
 using Arch.Core.Extensions;
 using Arch.Relationships;
 using Avalonia;
-using Avalonia.Markup.Xaml.MarkupExtensions;
-using Silk.NET.Windowing;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Numerics;
-using Solribex.Apresentacao.Engine3D;
 using Solribex.Apresentacao.Engine3D.Geometry;
-using Solribex.Apresentacao.Engine3D.Repository;
 using Solribex.Apresentacao.Engine3D.Renderer;
-using Solribex.Apresentacao.Engine3D.SceneComponents;
 using Solribex.Apresentacao.Engine3D.SceneComponents.Components;
-using Solribex.Apresentacao.Engine3D.Utils;
-using Solribex.Apresentacao.Engine3D.Utils.Input;
-using Solribex.Apresentacao.Graficos.DesenhosBase;
-using Solribex.Apresentacao.Graficos.MapaShape;
 using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhando;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosAplicando.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasContinuaResumida;
-using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasPontual;
-using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasPontualResumida;
-using Solribex.Mathematics.Model.Geographic;
-using Solribex.Mathematics.Model.Geometry.DoublePrecision;
-using Solribex.Mathematics.Model.Geometry.SinglePrecision;
-
-using Point = Avalonia.Point;
-using static Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasPontual.Dados.TelemetriaPontual;
-using Solribex.ApresentacaoBase;
-using Solribex.Maquina.Cadastro.Mapas3D.Avalonia.Helpers;
-using Solribex.Maquina.Cadastro.Mapas3D.Avalonia.BaseComponents;
-using Solribex.Clientes.Telas;
 
 namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia;
 public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposable
@@ -187,8 +163,8 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
         if (entity != null)
         {
-            SetVehiclePosition(entity.Identidade, entity.Status.StatusSensorPosicao.Posicao);
-            SetVehicleHeading(entity.Identidade, entity.Status.StatusSensorPosicao.Heading);
+            UpdateDeviceData(entity.Identidade, entity.Status.StatusSensorPosicao.Posicao);
+            UpdateDeviceRotation(entity.Identidade, entity.Status.StatusSensorPosicao.Heading);
             // The marker's transform only reaches the screen once a redraw is requested.
             InvalidateDraw();
         }

@@ -73,21 +73,6 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
       ImplementsProperty.Changed.AddClassHandler<Mapa3DComponent>((sender, e) => ImplementsPropertyChanged(sender, e));
     }
 
-    public Position2D? PontoA {
-      get => pontoA;
-      set => SetAndRaise(PontoAProperty, ref pontoA, value);
-    }
-
-    public Position2D? PontoB {
-      get => pontoB;
-      set => SetAndRaise(PontoBProperty, ref pontoB, value);
-    }
-
-    public bool? PerspectiveMode {
-      get => perspectiveMode;
-      set => SetAndRaise(PerspectiveModeProperty, ref perspectiveMode, value);
-    }
-
     /// <summary>
     /// A null PontoA removes point A from the scene instead of moving it.
     /// </summary>
@@ -108,6 +93,16 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
         map3d.SetPointBPosition(map3d.PontoB.Value);
     }
 
+    /// <summary>
+    /// A null Bandeiras hides the flag instead of moving it.
+    /// </summary>
+    private static void BandeirasPropertyChanged(Mapa3DComponent map3d, AvaloniaPropertyChangedEventArgs e) {
+      if (!map3d.Bandeiras.HasValue)
+        map3d.ClearFlag();
+      else
+        map3d.SetFlagPosition(map3d.Bandeiras.Value);
+    }
+
     private static void PerspectiveModePropertyChanged(Mapa3DComponent map3d, AvaloniaPropertyChangedEventArgs e) {
       // Called on every change, including a change to null, so ChangeView decides the view from
       // the current PerspectiveMode.
@@ -117,21 +112,6 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
     public ObservableCollection<DispositivoTrabalhando> Veiculos {
       get => collectionDispositivoTrabalhando;
       set => SetAndRaise(VeiculosProperty, ref collectionDispositivoTrabalhando, value);
-    }
-
-    public DispositivoTrabalhando SelectedVehicle {
-      get => dispositivoTrabalhando;
-      set => SetAndRaise(SelectedVehicleProperty, ref dispositivoTrabalhando, value);
-    }
-
-    public int GeometryCount {
-      get => geometryCount;
-      set => SetAndRaise(GeometryCountProperty, ref geometryCount, value);
-    }
-
-    public float UpdateDistance {
-      get => updateDistance;
-      set => SetAndRaise(UpdateDistanceProperty, ref updateDistance, value);
     }
 
     public void AddVehicle(DispositivoTrabalhando dispositivoTrabalhando) {
@@ -156,8 +136,8 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
           // Position and heading are applied only when the vehicle is found in Veiculos; otherwise
           // the arrow stays visible at the clone's own transform.
           if (index.HasValue && index.Value != -1) {
-            SetVehiclePosition(dispositivoTrabalhando.Identidade, veiculo.Status.StatusSensorPosicao.Posicao);
-            SetVehicleHeading(dispositivoTrabalhando.Identidade, veiculo.Status.StatusSensorPosicao.Heading);
+            UpdateDeviceData(dispositivoTrabalhando.Identidade, veiculo.Status.StatusSensorPosicao.Posicao);
+            UpdateDeviceRotation(dispositivoTrabalhando.Identidade, veiculo.Status.StatusSensorPosicao.Heading);
             InvalidateDraw();
           }
         }

@@ -14,18 +14,8 @@ using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Controladores;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarme;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarmeResumido;
-using Solribex.Maquina.Mensagens.ModuloControlador.ConfiguracaoServicoAutomacao;
-using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosAplicando.Dados;
-using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlador;
 using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarme.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarmeResumido.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosTelemetriaContinua.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosTelemetriaContinuaResumida.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosTelemetriaIntermitente.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosTelemetriaIntermitenteResumida.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosTelemetriaPontual.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosTelemetriaPontualResumida.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.Componentes.Dados;
 using Solribex.Apresentacao.Engine3D;
 using Solribex.Apresentacao.Engine3D.Renderer;
 using Solribex.Apresentacao.Engine3D.SceneComponents.Systems;
@@ -145,9 +135,10 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 			// Reset only empties the layer. The indexer throws if no layer was ever created for
 			// this collection's Identidade.
 			case NotifyCollectionChangedAction.Reset:
-				if (sender is ColecaoApontamentoAlarme colecaoApontamentoAlarme2)
+				var colecaoApontamentoAlarme = DispositivosTrabalhandoPorAplicacao?.Select(d => d.ColecaoApontamentoAlarme).FirstOrDefault(c => c.Alarmes == sender);
+				if (colecaoApontamentoAlarme is not null)
 				{
-					layersAlarmNotification[colecaoApontamentoAlarme2.Identidade].Clear();
+					layersAlarmNotification[colecaoApontamentoAlarme.Identidade].Clear();
 				}
 
 				break;
@@ -235,9 +226,10 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 				break;
 
 			case NotifyCollectionChangedAction.Reset:
-				if (sender is ColecaoApontamentoAlarmeResumido colecaoApontamentoAlarme2)
+				var colecaoApontamentoAlarmeResumido = DispositivosTrabalhandoPorAplicacao?.Select(d => d.ColecaoApontamentoAlarmeResumido).FirstOrDefault(c => c.Alarmes == sender);
+				if (colecaoApontamentoAlarmeResumido is not null)
 				{
-					layersAlarmNotificationSummarized[colecaoApontamentoAlarme2.Identidade].Clear();
+					layersAlarmNotificationSummarized[colecaoApontamentoAlarmeResumido.Identidade].Clear();
 				}
 
 				break;
@@ -735,7 +727,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
 			for (var i = 0; i < circles[j].Geometrys.Count; i++)
 			{
-				PrimitiveRenderer.DrawPolyline(circles[j].Geometrys[i]);
+				PrimitiveRenderer.DrawCircle(circles[j].Geometrys[i]);
 			}
 
 			PrimitiveRenderer.End();

@@ -1,3 +1,5 @@
+using Arch.Core;
+using Arch.Core.Extensions;
 using Solribex.Apresentacao.Engine3D;
 using Solribex.Apresentacao.Engine3D.SceneComponents.Components;
 using System.Numerics;

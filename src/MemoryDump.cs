@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 
 namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia;

@@ -2,11 +2,9 @@ using Solribex.Apresentacao.Engine3D;
 using Solribex.Apresentacao.Engine3D.SceneComponents.Components;
 using System.Collections.Generic;
 using System.Numerics;
-using System.Transactions;
 using Arch.Core;
 using Arch.Relationships;
 using Arch.Core.Extensions;
-using Arch.Core.Utils;
 using Solribex.Apresentacao.Engine3D.Util;
 
 namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Numerics;
 using Solribex.Apresentacao.Engine3D;
-using Solribex.Apresentacao.Engine3D.Renderer;
 using Solribex.Apresentacao.Engine3D.SceneComponents.Components;
 
 
