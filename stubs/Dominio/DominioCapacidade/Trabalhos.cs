@@ -21,164 +21,88 @@ public enum ColunaSelecionada
 	Coluna5,
 }
 
-public class InformacaoShapeLinha : INotifyPropertyChanged
+/// <summary>
+/// A layer of shapes, coloured by the legend from the selected column.
+/// </summary>
+public abstract class InformacaoShape : INotifyPropertyChanged
 {
 	public event PropertyChangedEventHandler? PropertyChanged;
 
+	public bool Visivel
+	{
+		get;
+		set
+		{
+			field = value;
+			OnPropertyChanged();
+		}
+	}
+
+	public LegendWithPaint? Legenda
+	{
+		get;
+		set
+		{
+			field = value;
+			OnPropertyChanged();
+		}
+	}
+
+	public ColunaSelecionada Coluna
+	{
+		get;
+		set
+		{
+			field = value;
+			OnPropertyChanged();
+		}
+	}
+
+	private void OnPropertyChanged([CallerMemberName] string? propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+}
+
+/// <summary>
+/// A shape with its five value columns.
+/// </summary>
+public abstract class Shape
+{
+	public float Coluna1 { get; set; }
+
+	public float Coluna2 { get; set; }
+
+	public float Coluna3 { get; set; }
+
+	public float Coluna4 { get; set; }
+
+	public float Coluna5 { get; set; }
+}
+
+public class InformacaoShapeLinha : InformacaoShape
+{
 	public ObservableCollection<ShapeLinha> Linhas { get; } = [];
-
-	public bool Visivel
-	{
-		get;
-		set
-		{
-			field = value;
-			OnPropertyChanged();
-		}
-	}
-
-	public LegendWithPaint? Legenda
-	{
-		get;
-		set
-		{
-			field = value;
-			OnPropertyChanged();
-		}
-	}
-
-	public ColunaSelecionada Coluna
-	{
-		get;
-		set
-		{
-			field = value;
-			OnPropertyChanged();
-		}
-	}
-
-	private void OnPropertyChanged([CallerMemberName] string? propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 }
 
-public class InformacaoShapePonto : INotifyPropertyChanged
+public class InformacaoShapePonto : InformacaoShape
 {
-	public event PropertyChangedEventHandler? PropertyChanged;
-
 	public ObservableCollection<ShapePonto> Pontos { get; } = [];
-
-	public bool Visivel
-	{
-		get;
-		set
-		{
-			field = value;
-			OnPropertyChanged();
-		}
-	}
-
-	public LegendWithPaint? Legenda
-	{
-		get;
-		set
-		{
-			field = value;
-			OnPropertyChanged();
-		}
-	}
-
-	public ColunaSelecionada Coluna
-	{
-		get;
-		set
-		{
-			field = value;
-			OnPropertyChanged();
-		}
-	}
-
-	private void OnPropertyChanged([CallerMemberName] string? propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 }
 
-public class InformacaoShapePoligono : INotifyPropertyChanged
+public class InformacaoShapePoligono : InformacaoShape
 {
-	public event PropertyChangedEventHandler? PropertyChanged;
-
 	public ObservableCollection<ShapePoligono> Poligonos { get; } = [];
-
-	public bool Visivel
-	{
-		get;
-		set
-		{
-			field = value;
-			OnPropertyChanged();
-		}
-	}
-
-	public LegendWithPaint? Legenda
-	{
-		get;
-		set
-		{
-			field = value;
-			OnPropertyChanged();
-		}
-	}
-
-	public ColunaSelecionada Coluna
-	{
-		get;
-		set
-		{
-			field = value;
-			OnPropertyChanged();
-		}
-	}
-
-	private void OnPropertyChanged([CallerMemberName] string? propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 }
 
-public class ShapeLinha
+public class ShapeLinha : Shape
 {
 	public required GeoPolyLine2D Linha { get; set; }
-
-	public float Coluna1 { get; set; }
-
-	public float Coluna2 { get; set; }
-
-	public float Coluna3 { get; set; }
-
-	public float Coluna4 { get; set; }
-
-	public float Coluna5 { get; set; }
 }
 
-public class ShapePonto
+public class ShapePonto : Shape
 {
 	public Position2D Ponto { get; set; }
-
-	public float Coluna1 { get; set; }
-
-	public float Coluna2 { get; set; }
-
-	public float Coluna3 { get; set; }
-
-	public float Coluna4 { get; set; }
-
-	public float Coluna5 { get; set; }
 }
 
-public class ShapePoligono
+public class ShapePoligono : Shape
 {
 	public required GeoPolygon2D Poligono { get; set; }
-
-	public float Coluna1 { get; set; }
-
-	public float Coluna2 { get; set; }
-
-	public float Coluna3 { get; set; }
-
-	public float Coluna4 { get; set; }
-
-	public float Coluna5 { get; set; }
 }

@@ -2,41 +2,13 @@
 // (Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinua): a device's continuous
 // telemetry, as a map layer.
 using System.Collections.ObjectModel;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using Solribex.Mathematics.Model.Drawing;
-using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosAplicando.Dados;
-using Solribex.Maquina.Mensagens.ModuloControlador.Sensores.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasContinua.Dados;
 
 namespace Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinua;
 
-public class ColecaoTelemetriaContinua : INotifyPropertyChanged
+public class ColecaoTelemetriaContinua : ColecaoApontamento
 {
-	public event PropertyChangedEventHandler? PropertyChanged;
-
-	public required IdentidadeDispositivoAplicando Identidade { get; set; }
-
-	public bool Visivel
-	{
-		get;
-		set
-		{
-			field = value;
-			OnPropertyChanged();
-		}
-	}
-
-	public LegendWithPaint? Legenda
-	{
-		get;
-		set
-		{
-			field = value;
-			OnPropertyChanged();
-		}
-	}
-
 	public LegendWithPaint? LegendaSecao
 	{
 		get;
@@ -47,20 +19,5 @@ public class ColecaoTelemetriaContinua : INotifyPropertyChanged
 		}
 	}
 
-	/// <summary>
-	/// The sensor whose reading colours the map.
-	/// </summary>
-	public IdentidadeSensor? IdentidadeSensor
-	{
-		get;
-		set
-		{
-			field = value;
-			OnPropertyChanged();
-		}
-	}
-
 	public ObservableCollection<TelemetriaContinuaGeometria> Telemetrias { get; } = [];
-
-	private void OnPropertyChanged([CallerMemberName] string? propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 }

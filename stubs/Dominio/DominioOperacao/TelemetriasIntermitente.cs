@@ -2,55 +2,11 @@
 // (Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitente): a device's
 // intermittent telemetry, as a map layer.
 using System.Collections.ObjectModel;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
-using Solribex.Mathematics.Model.Drawing;
-using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosAplicando.Dados;
-using Solribex.Maquina.Mensagens.ModuloControlador.Sensores.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasIntermitente.Dados;
 
 namespace Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitente;
 
-public class ColecaoTelemetriaIntermitente : INotifyPropertyChanged
+public class ColecaoTelemetriaIntermitente : ColecaoApontamento
 {
-	public event PropertyChangedEventHandler? PropertyChanged;
-
-	public required IdentidadeDispositivoAplicando Identidade { get; set; }
-
-	public bool Visivel
-	{
-		get;
-		set
-		{
-			field = value;
-			OnPropertyChanged();
-		}
-	}
-
-	public LegendWithPaint? Legenda
-	{
-		get;
-		set
-		{
-			field = value;
-			OnPropertyChanged();
-		}
-	}
-
-	/// <summary>
-	/// The sensor whose reading colours the map.
-	/// </summary>
-	public IdentidadeSensor? IdentidadeSensor
-	{
-		get;
-		set
-		{
-			field = value;
-			OnPropertyChanged();
-		}
-	}
-
 	public ObservableCollection<TelemetriaIntermitente> Telemetrias { get; } = [];
-
-	private void OnPropertyChanged([CallerMemberName] string? propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 }
