@@ -193,28 +193,28 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
     private static void GeometryCountPropertyChanged(Mapa3DComponent map3d, AvaloniaPropertyChangedEventArgs e)
     {
         foreach (var kv in map3d.layersTelemetryContinues)
-            kv.Value.SetMaxFind(map3d.GeometryCount);
+            kv.Value?.SetMaxFind(map3d.GeometryCount);
 
         foreach (var kv in map3d.layersTelemetryContinuesSummarized)
-            kv.Value.SetMaxFind(map3d.GeometryCount);
+            kv.Value?.SetMaxFind(map3d.GeometryCount);
 
         foreach (var kv in map3d.layersTelemetryIntermittent)
-            kv.Value.SetMaxFind(map3d.GeometryCount);
+            kv.Value?.SetMaxFind(map3d.GeometryCount);
 
         foreach (var kv in map3d.layersTelemetryIntermittentSummarized)
-            kv.Value.SetMaxFind(map3d.GeometryCount);
+            kv.Value?.SetMaxFind(map3d.GeometryCount);
 
         foreach (var kv in map3d.layersTelemetryPunctual)
-            kv.Value.SetMaxFind(map3d.GeometryCount);
+            kv.Value?.SetMaxFind(map3d.GeometryCount);
 
         foreach (var kv in map3d.layersTelemetryPunctualSummarized)
-            kv.Value.SetMaxFind(map3d.GeometryCount);
+            kv.Value?.SetMaxFind(map3d.GeometryCount);
 
         foreach (var kv in map3d.layersAlarmNotification)
-            kv.Value.SetMaxFind(map3d.GeometryCount);
+            kv.Value?.SetMaxFind(map3d.GeometryCount);
 
         foreach (var kv in map3d.layersAlarmNotificationSummarized)
-            kv.Value.SetMaxFind(map3d.GeometryCount);
+            kv.Value?.SetMaxFind(map3d.GeometryCount);
     }
 
     /// <summary>
@@ -224,28 +224,28 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
     private static void UpdateDistancePropertyChanged(Mapa3DComponent map3d, AvaloniaPropertyChangedEventArgs e)
     {
         foreach (var kv in map3d.layersTelemetryContinues)
-            kv.Value.SetUpdateDistance(map3d.UpdateDistance);
+            kv.Value?.SetUpdateDistance(map3d.UpdateDistance);
 
         foreach (var kv in map3d.layersTelemetryContinuesSummarized)
-            kv.Value.SetUpdateDistance(map3d.UpdateDistance);
+            kv.Value?.SetUpdateDistance(map3d.UpdateDistance);
 
         foreach (var kv in map3d.layersTelemetryIntermittent)
-            kv.Value.SetUpdateDistance(map3d.UpdateDistance);
+            kv.Value?.SetUpdateDistance(map3d.UpdateDistance);
 
         foreach (var kv in map3d.layersTelemetryIntermittentSummarized)
-            kv.Value.SetUpdateDistance(map3d.UpdateDistance);
+            kv.Value?.SetUpdateDistance(map3d.UpdateDistance);
 
         foreach (var kv in map3d.layersTelemetryPunctual)
-            kv.Value.SetUpdateDistance(map3d.UpdateDistance);
+            kv.Value?.SetUpdateDistance(map3d.UpdateDistance);
 
         foreach (var kv in map3d.layersTelemetryPunctualSummarized)
-            kv.Value.SetUpdateDistance(map3d.UpdateDistance);
+            kv.Value?.SetUpdateDistance(map3d.UpdateDistance);
 
         foreach (var kv in map3d.layersAlarmNotification)
-            kv.Value.SetUpdateDistance(map3d.UpdateDistance);
+            kv.Value?.SetUpdateDistance(map3d.UpdateDistance);
 
         foreach (var kv in map3d.layersAlarmNotificationSummarized)
-            kv.Value.SetUpdateDistance(map3d.UpdateDistance);
+            kv.Value?.SetUpdateDistance(map3d.UpdateDistance);
     }
 
     /// <summary>
