@@ -76,21 +76,11 @@ public class Scene
 			SetVisible(child, visible);
 	}
 
-	public List<Entity> FindEntitiesStartsWith(Entity root, string prefix)
-	{
-		var found = new List<Entity>();
-		Find(root);
-		return found;
+	public List<Entity> FindEntitiesStartsWith(Entity root, string prefix) =>
+		Descendants(root).Where(e => e.Get<TagComponent>().Name.StartsWith(prefix, StringComparison.Ordinal)).ToList();
 
-		void Find(Entity entity)
-		{
-			if (entity.Get<TagComponent>().Name.StartsWith(prefix, StringComparison.Ordinal))
-				found.Add(entity);
-
-			foreach (var child in Children(entity))
-				Find(child);
-		}
-	}
+	// The entity and everything under it, parents before children.
+	internal static IEnumerable<Entity> Descendants(Entity entity) => Children(entity).SelectMany(Descendants).Prepend(entity);
 
 	internal static Entity NewEntity(string name)
 	{

@@ -57,19 +57,7 @@ public static class ScriptSystem
 {
 	public static void Update()
 	{
-		var scripted = new List<Entity>();
-		Collect(Scene.CurrentScene.Root);
-
-		foreach (var entity in scripted)
+		foreach (var entity in Scene.Descendants(Scene.CurrentScene.Root).Where(e => e.Has<ScriptComponet>()).ToList())
 			entity.Get<ScriptComponet>().behaviour?.OnUpdate();
-
-		void Collect(Entity entity)
-		{
-			if (entity.Has<ScriptComponet>())
-				scripted.Add(entity);
-
-			foreach (var child in Scene.Children(entity))
-				Collect(child);
-		}
 	}
 }
