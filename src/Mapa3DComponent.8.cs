@@ -250,8 +250,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia {
             }
         }
         /// <summary>
-        /// Mirrors point readings. Add draws each new reading, Reset empties the layer keyed by the
-        /// sender's Identidade.
+        /// Mirrors point readings. Add draws each new reading, Reset empties the layer of the
+        /// collection that holds the sender.
         /// </summary>
         private void ColecaoTelemetriaPontual_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e) {
             switch (e.Action) {

@@ -30,6 +30,4 @@ public static class EntityExtensions
 
 		((ComponentBox<T>)box).Value = component;
 	}
-
-	public static void Remove<T>(this Entity entity) => entity.Components.Remove(typeof(T));
 }

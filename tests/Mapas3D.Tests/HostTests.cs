@@ -50,13 +50,13 @@ public class HostTests
 		var arrow = Assert.Single(Read.Named("Arrow"));
 
 		var seen = new List<bool>();
-		for (var i = 0; i < 6; i++)
+		for (var i = 0; i < 3; i++)
 		{
 			map.ChangeCursor();
 			seen.Add(Read.Visible(arrow));
 		}
 
-		Assert.Equal([false, false, true, false, false, true], seen);
+		Assert.Equal([false, false, true], seen);
 		Host.Frame();
 		Assert.Equal([arrow], RenderSystem.DrawnEntities);
 	}

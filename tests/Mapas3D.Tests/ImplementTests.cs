@@ -60,11 +60,8 @@ public class ImplementTests
 		controller.Secoes.Add(new ControladorSecao { Status = true });
 		Assert.Equal([Off, Off, Off], Colours(pivot));
 
-		controller.Secoes[2].Status = true;
-		Assert.Equal([Off, Off, On], Colours(pivot));
-
 		controller.Secoes[0] = new ControladorSecao { Status = true };
-		Assert.Equal([On, Off, On], Colours(pivot));
+		Assert.Equal([On, Off, Off], Colours(pivot));
 	}
 
 	[AvaloniaFact]

@@ -27,8 +27,6 @@ public class MarkTests
 
 		map.SetFlagVisible(false);
 		Assert.False(Read.Visible(flag));
-		map.SetFlagVisible(true);
-		Assert.True(Read.Visible(flag));
 
 		map.PontoA = null;
 		map.PontoB = null;

@@ -1,6 +1,6 @@
-// Stand-in for the maker's domain messages (Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.M
-// oduloBase.DispositivosTrabalhandoPorAplicacao): an applying device and its eight telemetry and
-// alarm collections.
+// Stand-in for the maker's domain messages
+// (Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao):
+// an applying device and its eight telemetry and alarm collections.
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarme;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarmeResumido;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinua;

@@ -1,5 +1,6 @@
 // Stand-in for the maker's 3D engine (Solribex.Apresentacao.Engine3D.Renderer): vertex batches
-// that keep the floats they receive instead of uploading them.
+// that keep the floats they receive instead of uploading them, and ImmutableGPUVector, the GPU
+// vertex buffer that hands out such batches.
 namespace Solribex.Apresentacao.Engine3D.Renderer;
 
 public class Batch
