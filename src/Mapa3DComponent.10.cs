@@ -50,9 +50,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         }
 
         /// <summary>
-        /// Looks up the applying device in the task configuration and drops the message if that
-        /// device is not part of it. The lookup runs under the AtualizaMapa lock, but the plotting
-        /// is queued to the UI thread and runs after the lock is released.
+        /// Looks up the applying device in DispositivosTrabalhandoPorAplicacao and drops the message
+        /// if that device is not part of it. The lookup runs under the AtualizaMapa lock, but the
+        /// plotting is queued to the UI thread and runs after the lock is released.
         /// </summary>
         public void AtualizeTelemetriaPontualResumida(TelemetriaPontualResumida telemetriaPontualResumida)
         {
@@ -181,8 +181,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 DoublePrecision.Point2D localMetricUtmPoint = localUtmPosition.ToMetrePoint();
                 SinglePrecision.Point2D localSinglePrecisionMetricUtmPoint = Point2DConversion.ToSinglePrecision(ref localMetricUtmPoint);
 
-                // Throws if the vehicle was never registered in vehicles.
-                Entity vehicle = vehicles[identidade];
+                // A vehicle without an arrow is skipped; AddVehicle applies its position when it runs.
+                if (!vehicles.TryGetValue(identidade, out Entity vehicle))
+                    return;
                 ref TransformComponent transform = ref vehicle.Get<TransformComponent>();
                 // Uses the same axis swap and negation as the telemetry points. Height stays at 0.
                 transform.localTransform.Position = new Vector3((-localSinglePrecisionMetricUtmPoint.Y), 0, (-localSinglePrecisionMetricUtmPoint.X)) * dataScale;
@@ -194,7 +195,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         {
             OnUiThread(() =>
             {
-                Entity vehicle = vehicles[identidade];
+                if (!vehicles.TryGetValue(identidade, out Entity vehicle))
+                    return;
                 ref TransformComponent transform = ref vehicle.Get<TransformComponent>();
                 // The heading in radians is shifted by π/2 and negated to turn compass heading
                 // into model yaw. For example, 90° gives -(π/2 - π/2) = 0 yaw.

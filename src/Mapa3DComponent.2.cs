@@ -105,69 +105,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     for (int i = 0; i < Veiculos.Count; i++)
                     {
                         // Vehicles already in the dictionary are skipped, so running this again
-                        // does not duplicate layers or entities.
+                        // does not duplicate entities.
                         if (!vehicles.ContainsKey(Veiculos[i].Identidade))
                         {
-                            // DispositivosTrabalhandoPorAplicacao is read with the vehicle's index
-                            // i. It must be in the same order as Veiculos and have at least as
-                            // many entries, or the wrong layers are created or the indexer throws.
-                            if (DispositivosTrabalhandoPorAplicacao != null)
-                            {
-                                var dispositivoTrabalhando = DispositivosTrabalhandoPorAplicacao[i];
-
-                                // The eight KD-tree layers for a device are created before the
-                                // vehicle is added.
-                                CreateKdTreeLayer(
-                                    TelemetryType.Continues,
-                                    dispositivoTrabalhando.Identidade,
-                                    dispositivoTrabalhando.ColecaoTelemetriaContinua.Legenda
-                                );
-
-                                CreateKdTreeLayer(
-                                    TelemetryType.ContinuesSummarized,
-                                    dispositivoTrabalhando.Identidade,
-                                    dispositivoTrabalhando.ColecaoTelemetriaContinuaResumida.Legenda
-                                );
-
-                                CreateKdTreeLayer(
-                                    TelemetryType.Intermittent,
-                                    dispositivoTrabalhando.Identidade,
-                                    dispositivoTrabalhando.ColecaoTelemetriaIntermitente.Legenda
-                                );
-
-                                CreateKdTreeLayer(
-                                    TelemetryType.IntermittentSummarized,
-                                    dispositivoTrabalhando.Identidade,
-                                    dispositivoTrabalhando.ColecaoTelemetriaIntermitenteResumida.Legenda
-                                );
-
-                                CreateKdTreeLayer(
-                                    TelemetryType.Punctual,
-                                    dispositivoTrabalhando.Identidade,
-                                    dispositivoTrabalhando.ColecaoTelemetriaPontual.Legenda
-                                );
-
-                                CreateKdTreeLayer(
-                                    TelemetryType.PunctualSummarized,
-                                    dispositivoTrabalhando.Identidade,
-                                    dispositivoTrabalhando.ColecaoTelemetriaPontualResumida.Legenda
-                                );
-
-                                CreateKdTreeLayer(
-                                    TelemetryType.AlarmNotification,
-                                    dispositivoTrabalhando.Identidade,
-                                    dispositivoTrabalhando.ColecaoApontamentoAlarme.Legenda
-                                );
-
-                                CreateKdTreeLayer(
-                                    TelemetryType.AlarmNotificationSummarized,
-                                    dispositivoTrabalhando.Identidade,
-                                    dispositivoTrabalhando.ColecaoApontamentoAlarmeResumido.Legenda
-                                );
-                            }
-
-                            // The vehicle is added even when no working-device list is set. It
-                            // then simply has no telemetry layers.
                             AddVehicle(Veiculos[i]);
                         }
                     }
@@ -193,31 +133,87 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     }
                 }
 
-                // Polygons from all six telemetry collections of every device are added. Alarm
-                // collections get layers above but no polygons here.
+                // Every device in DispositivosTrabalhandoPorAplicacao gets its layers and the
+                // readings and alarms it already holds, whatever Veiculos holds.
                 if (DispositivosTrabalhandoPorAplicacao != null)
                 {
                     for (int i = 0; i < DispositivosTrabalhandoPorAplicacao.Count; i++)
                     {
-                        var dispositivo = DispositivosTrabalhandoPorAplicacao[i];
+                        var dispositivoTrabalhando = DispositivosTrabalhandoPorAplicacao[i];
 
-                        for (int p = 0; p < dispositivo.ColecaoTelemetriaContinua.Telemetrias.Count; p++)
-                            AddPolygonImutable(dispositivo.ColecaoTelemetriaContinua.Telemetrias[p]);
+                        // The eight KD-tree layers for a device are created before its
+                        // readings are drawn.
+                        CreateKdTreeLayer(
+                            TelemetryType.Continues,
+                            dispositivoTrabalhando.Identidade,
+                            dispositivoTrabalhando.ColecaoTelemetriaContinua.Legenda
+                        );
 
-                        for (int p = 0; p < dispositivo.ColecaoTelemetriaContinuaResumida.Telemetrias.Count; p++)
-                            AddPolygonImutable(dispositivo.ColecaoTelemetriaContinuaResumida.Telemetrias[p]);
+                        CreateKdTreeLayer(
+                            TelemetryType.ContinuesSummarized,
+                            dispositivoTrabalhando.Identidade,
+                            dispositivoTrabalhando.ColecaoTelemetriaContinuaResumida.Legenda
+                        );
 
-                        for (int p = 0; p < dispositivo.ColecaoTelemetriaPontual.Telemetrias.Count; p++)
-                            AddPolygonImutable(dispositivo.ColecaoTelemetriaPontual.Telemetrias[p]);
+                        CreateKdTreeLayer(
+                            TelemetryType.Intermittent,
+                            dispositivoTrabalhando.Identidade,
+                            dispositivoTrabalhando.ColecaoTelemetriaIntermitente.Legenda
+                        );
 
-                        for (int p = 0; p < dispositivo.ColecaoTelemetriaPontualResumida.Telemetrias.Count; p++)
-                            AddPolygonImutable(dispositivo.ColecaoTelemetriaPontualResumida.Telemetrias[p]);
+                        CreateKdTreeLayer(
+                            TelemetryType.IntermittentSummarized,
+                            dispositivoTrabalhando.Identidade,
+                            dispositivoTrabalhando.ColecaoTelemetriaIntermitenteResumida.Legenda
+                        );
 
-                        for (int p = 0; p < dispositivo.ColecaoTelemetriaIntermitente.Telemetrias.Count; p++)
-                            AddPolygonImutable(dispositivo.ColecaoTelemetriaIntermitente.Telemetrias[p]);
+                        CreateKdTreeLayer(
+                            TelemetryType.Punctual,
+                            dispositivoTrabalhando.Identidade,
+                            dispositivoTrabalhando.ColecaoTelemetriaPontual.Legenda
+                        );
 
-                        for (int p = 0; p < dispositivo.ColecaoTelemetriaIntermitenteResumida.Telemetrias.Count; p++)
-                            AddPolygonImutable(dispositivo.ColecaoTelemetriaIntermitenteResumida.Telemetrias[p]);
+                        CreateKdTreeLayer(
+                            TelemetryType.PunctualSummarized,
+                            dispositivoTrabalhando.Identidade,
+                            dispositivoTrabalhando.ColecaoTelemetriaPontualResumida.Legenda
+                        );
+
+                        CreateKdTreeLayer(
+                            TelemetryType.AlarmNotification,
+                            dispositivoTrabalhando.Identidade,
+                            dispositivoTrabalhando.ColecaoApontamentoAlarme.Legenda
+                        );
+
+                        CreateKdTreeLayer(
+                            TelemetryType.AlarmNotificationSummarized,
+                            dispositivoTrabalhando.Identidade,
+                            dispositivoTrabalhando.ColecaoApontamentoAlarmeResumido.Legenda
+                        );
+
+                        for (int p = 0; p < dispositivoTrabalhando.ColecaoTelemetriaContinua.Telemetrias.Count; p++)
+                            AddPolygonImutable(dispositivoTrabalhando.ColecaoTelemetriaContinua.Telemetrias[p]);
+
+                        for (int p = 0; p < dispositivoTrabalhando.ColecaoTelemetriaContinuaResumida.Telemetrias.Count; p++)
+                            AddPolygonImutable(dispositivoTrabalhando.ColecaoTelemetriaContinuaResumida.Telemetrias[p]);
+
+                        for (int p = 0; p < dispositivoTrabalhando.ColecaoTelemetriaPontual.Telemetrias.Count; p++)
+                            AddPolygonImutable(dispositivoTrabalhando.ColecaoTelemetriaPontual.Telemetrias[p]);
+
+                        for (int p = 0; p < dispositivoTrabalhando.ColecaoTelemetriaPontualResumida.Telemetrias.Count; p++)
+                            AddPolygonImutable(dispositivoTrabalhando.ColecaoTelemetriaPontualResumida.Telemetrias[p]);
+
+                        for (int p = 0; p < dispositivoTrabalhando.ColecaoTelemetriaIntermitente.Telemetrias.Count; p++)
+                            AddPolygonImutable(dispositivoTrabalhando.ColecaoTelemetriaIntermitente.Telemetrias[p]);
+
+                        for (int p = 0; p < dispositivoTrabalhando.ColecaoTelemetriaIntermitenteResumida.Telemetrias.Count; p++)
+                            AddPolygonImutable(dispositivoTrabalhando.ColecaoTelemetriaIntermitenteResumida.Telemetrias[p]);
+
+                        for (int p = 0; p < dispositivoTrabalhando.ColecaoApontamentoAlarme.Alarmes.Count; p++)
+                            AddPolygonImutable(dispositivoTrabalhando.ColecaoApontamentoAlarme.Alarmes[p]);
+
+                        for (int p = 0; p < dispositivoTrabalhando.ColecaoApontamentoAlarmeResumido.Alarmes.Count; p++)
+                            AddPolygonImutable(dispositivoTrabalhando.ColecaoApontamentoAlarmeResumido.Alarmes[p]);
                     }
                 }
             });
@@ -821,8 +817,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 (object? sender, NotifyCollectionChangedEventArgs args) => { if (sender != null) InformacaoShapeLinhaMutableCollectionChanged(sender, args, index); });
 
         /// <summary>
-        /// Visibility and legend changes are applied in place. A column change rebuilds the line by
-        /// removing its layer and adding it again. Any other property name is ignored.
+        /// Visibility and legend changes are applied in place. A column change rebuilds the layer in
+        /// its own place. Any other property name is ignored.
         /// </summary>
         private void InformacaoShapeLinhaMutablePropertyChanged(object sender, PropertyChangedEventArgs e, int index)
         {
@@ -838,8 +834,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     lines[index].Legend = ieNew.Legenda;
                     break;
                 case "Coluna":
-                    RemoveLineLayer(index);
-                    AddLine(ieNew);
+                    SetLine(ieNew, index);
                     break;
             }
         }

@@ -182,7 +182,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
         functionQueue.Enqueue(() =>
         {
-            var layer = layersTelemetryContinuesSummarized[telemetriaContinuaGeometria.Identidade.IdentidadeDispositivoAplicando];
+            var layer = layersTelemetryContinuesSummarized.GetValueOrDefault(telemetriaContinuaGeometria.Identidade.IdentidadeDispositivoAplicando);
             // Both checks guard the queued work; when either is null the summarized geometry is
             // dropped silently.
             if (layer is not null && disp is not null)

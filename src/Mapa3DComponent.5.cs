@@ -434,8 +434,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
         /// <summary>
         /// The index points into circles and is the position captured when the listener was
-        /// attached. Visivel and Legenda change only that layer. Coluna rebuilds the layer through
-        /// a remove followed by an add.
+        /// attached. Visivel and Legenda change only that layer. Coluna rebuilds the layer in its
+        /// own place.
         /// </summary>
         private void InformacaoShapePontoMutable_PropertyChanged(object sender, PropertyChangedEventArgs e, int index)
         {
@@ -452,8 +452,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     break;
 
                 case "Coluna":
-                    this.RemovePointLayer(index);
-                    this.AddPoint(infoShape);
+                    this.SetPoint(infoShape, index);
                     break;
             }
         }
@@ -660,8 +659,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         }
 
         /// <summary>
-        /// The index points into polygons. Coluna rebuilds the layer through a remove followed by
-        /// an add.
+        /// The index points into polygons. Coluna rebuilds the layer in its own place.
         /// </summary>
         private void InformacaoShapePoligonoMutable_PropertyChanged(object sender, PropertyChangedEventArgs e, int index)
         {
@@ -678,8 +676,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     break;
 
                 case "Coluna":
-                    this.RemovePolygonLayer(index);
-                    this.AddPolygon(infoShape);
+                    this.SetPolygon(infoShape, index);
                     break;
             }
         }

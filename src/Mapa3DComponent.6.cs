@@ -31,7 +31,8 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
     /// Detaching from the old collection before attaching to the new one keeps the component from
     /// receiving change events from a collection it no longer shows. If the same handler were
     /// attached twice, each change would be handled twice. A null old or new value fails the
-    /// pattern test and is skipped.
+    /// pattern test and is skipped. The devices of each list go through the list's own Remove and
+    /// Add handling, so they are unwired or wired and drawn as if removed or added one by one.
     /// </summary>
     private static void DispositivosTrabalhandoPorAplicacaoPropertyChanged(Mapa3DComponent mapa3DComponent, AvaloniaPropertyChangedEventArgs e)
     {
@@ -41,6 +42,10 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
         if (oldCollection is INotifyCollectionChanged oldNcc) oldNcc.CollectionChanged -= mapa3DComponent.DispositivoTrabalhandoPorAplicacao_CollectionChanged;
 
         if (newCollection is INotifyCollectionChanged newNcc) newNcc.CollectionChanged += mapa3DComponent.DispositivoTrabalhandoPorAplicacao_CollectionChanged;
+
+        if (oldCollection != null) mapa3DComponent.DispositivoTrabalhandoPorAplicacao_CollectionChanged(oldCollection, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, oldCollection.ToList()));
+
+        if (newCollection != null) mapa3DComponent.DispositivoTrabalhandoPorAplicacao_CollectionChanged(newCollection, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, newCollection.ToList()));
     }
 
     /// <summary>

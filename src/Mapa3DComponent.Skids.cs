@@ -154,6 +154,8 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
           scene.Remove(entity);
           vehicles.Remove(dispositivoTrabalhando.Identidade);
         }
+        if (selectedVehicle == dispositivoTrabalhando.Identidade)
+          selectedVehicle = null;
       });
     }
 
@@ -167,6 +169,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
         foreach (Entity entity in vehicles.Values)
           scene.Remove(entity);
         vehicles.Clear();
+        selectedVehicle = null;
       });
     }
 

@@ -114,8 +114,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
 	/// <summary>
 	/// Only Add and Reset are handled. Remove, Replace and Move leave the drawn polygons as they
-	/// are. Added items are drawn at once, not through the queue, so this event is expected on the
-	/// thread that owns the GL context.
+	/// are. Added items are queued and drawn with the next frame.
 	/// </summary>
 	private void ColecaoApontamentoAlarme_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
 	{
@@ -619,7 +618,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 		Apresentacao.Engine3D.SceneComponents.Components.TransformComponent vecTransform;
 
 		// The grid's cameraPos follows the selected vehicle when one exists, otherwise the camera
-		// itself. The indexer throws if selectedVehicle is set but has been removed from vehicles.
+		// itself.
 		if (selectedVehicle != null && vehicles.Count > 0)
 		{
 			var veh = vehicles[selectedVehicle];

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Numerics;
 using Avalonia;
@@ -5,6 +6,7 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhando;
 using Solribex.Maquina.Cadastro.Mapas3D.Avalonia;
 using Xunit;
 using Vector = Avalonia.Vector;
@@ -40,6 +42,27 @@ public class CameraTests
 		window.MouseWheel(new Point(400, 300), new Vector(0, 1));
 
 		Assert.Equal(Perspective, CameraPosition);
+	}
+
+	[AvaloniaFact]
+	public void RemovingTheSelectedVehicleOrEveryVehicleDropsTheSelectionSoFramesGoOnAndDragPansAgain()
+	{
+		var (first, second) = (Data.Vehicle(1, Data.Origin), Data.Vehicle(2, Data.At(10, 5)));
+		var vehicles = new ObservableCollection<DispositivoTrabalhando> { first, second };
+		var map = new Mapa3DComponent { Veiculos = vehicles, SelectedVehicle = first };
+		var window = Host.Show(map);
+
+		vehicles.Remove(first);
+		Host.Frame(2);
+		Drag(window, 20, 10);
+		Assert.Equal(Perspective - new Vector3(10, 0, 5), CameraPosition);
+
+		map.SelectedVehicle = second;
+		Host.Frame();
+		vehicles.Clear();
+		Host.Frame(2);
+		Drag(window, 20, 10);
+		Assert.Equal(Perspective - new Vector3(20, 0, 10), CameraPosition);
 	}
 
 	[AvaloniaFact]

@@ -271,6 +271,26 @@ public class ShapeLayerTests
 	}
 
 	[AvaloniaFact]
+	public void AfterAColunaChangeEachLayerStillReceivesItsOwnVisivel()
+	{
+		var (lines, points, polygons) = ((Lines(0), Lines(10)), (Points(0), Points(10)), (Polygons(0), Polygons(10)));
+		Host.Show(new Mapa3DComponent
+		{
+			ColecaoDeInformacaoShapeLinhaMutable = [lines.Item1, lines.Item2],
+			ColecaoDeInformacaoShapePontoMutable = [points.Item1, points.Item2],
+			ColecaoDeInformacaoShapePoligonoMutable = [polygons.Item1, polygons.Item2],
+		});
+
+		(lines.Item1.Coluna, points.Item1.Coluna, polygons.Item1.Coluna) = (ColunaSelecionada.Coluna2, ColunaSelecionada.Coluna2, ColunaSelecionada.Coluna2);
+		(lines.Item2.Visivel, points.Item2.Visivel, polygons.Item2.Visivel) = (false, false, false);
+		Host.Frame(2);
+
+		Assert.Equal([0], Shapes.Lines());
+		Assert.Equal([0], Shapes.Points());
+		Assert.Equal([0], Shapes.Polygons());
+	}
+
+	[AvaloniaFact]
 	public void EachColunaOfAPolygonLayerReadsItsOwnColumnWhenAddedOrSet()
 	{
 		var layers = new ObservableCollection<InformacaoShapePoligono>(Enum.GetValues<ColunaSelecionada>().Select(ColumnLayer));

@@ -58,6 +58,45 @@ public class TelemetryTests
 	}
 
 	[AvaloniaFact]
+	public void AReadingOfADeviceWithoutLayersIsDroppedAndFramesGoOn()
+	{
+		var device = Data.Device(1);
+		var (map, devices) = Readings.Show();
+		devices.Add(device);
+		Host.Frame(2);
+
+		map.AddPolygonImutable(Readings.OneOfEach(Data.Device(2)).ColecaoTelemetriaContinuaResumida.Telemetrias[0]);
+		Host.Frame(2);
+		device.ColecaoTelemetriaPontual.Telemetrias.Add(Readings.Pontual(device, 0, 5));
+		Host.Frame(2);
+
+		Assert.Equal(["", "", "", ""], Batches.Triangles());
+		Assert.Equal(["5x6", "", "", ""], Batches.Points());
+	}
+
+	[AvaloniaFact]
+	public void DevicesInTheAssignedListAreDrawnAndFollowedOnceWhateverVeiculosHolds()
+	{
+		var first = Data.Device(1);
+		first.ColecaoApontamentoAlarme.Alarmes.Add(new() { Identidade = Data.Reading(first), ColecaoValorSensor = Readings.Values(7), Geometria = Data.At(0) });
+		var second = Data.Device(2);
+		second.ColecaoTelemetriaPontual.Telemetrias.Add(Readings.Pontual(second, 0, 5));
+		var map = new Mapa3DComponent { Veiculos = [Data.Vehicle(1, Data.Origin)], DispositivosTrabalhandoPorAplicacao = [first, second], GeometryCount = 10 };
+		Host.Show(map);
+
+		second.ColecaoTelemetriaPontual.Telemetrias.Add(Readings.Pontual(second, 10, 6));
+		Host.Frame(2);
+		Assert.Equal(["", "5x6 6x6", "", "", "7x6", "", "", ""], Batches.Points());
+
+		map.DispositivosTrabalhandoPorAplicacao = [second];
+		Host.Frame(2);
+		first.ColecaoTelemetriaPontual.Telemetrias.Add(Readings.Pontual(first, 0, 8));
+		second.ColecaoTelemetriaPontual.Telemetrias.Add(Readings.Pontual(second, 20, 9));
+		Host.Frame(2);
+		Assert.Equal(["5x6 6x6 9x6", "", "", ""], Batches.Points());
+	}
+
+	[AvaloniaFact]
 	public void EveryKindOfReadingHeldOrAddedLaterIsDrawnInItsLayerWithTheValueOfItsCollectionsSensor()
 	{
 		var device = Readings.OneOfEach(Data.Device(1));

@@ -51,6 +51,25 @@ public class VehicleTests
 	}
 
 	[AvaloniaFact]
+	public void APositionForAVehicleWithoutAnArrowIsSkippedAndTheArrowTakesTheCurrentOne()
+	{
+		var vehicles = new ObservableCollection<DispositivoTrabalhando> { Data.Vehicle(1, Data.Origin) };
+		var window = Host.Show(new Mapa3DComponent { Veiculos = vehicles });
+
+		var second = Data.Vehicle(2, Data.At(10, 5));
+		vehicles.Add(second);
+		second.Status = new() { StatusSensorPosicao = { Posicao = Data.At(-5), Heading = new ArcDegree(180) } };
+		Host.Frame(2);
+		var arrow = Arrows()[1];
+		Near.Equal(new Vector3(1.5f, 0, 0), Read.Position(arrow), 0.1f);
+		Near.Equal(Quaternion.CreateFromYawPitchRoll(-MathF.PI / 2, 0, 0), Rotation(arrow));
+
+		window.Close();
+		second.Status = new() { StatusSensorPosicao = { Posicao = Data.At(20) } };
+		Host.Frame();
+	}
+
+	[AvaloniaFact]
 	public void SelectingAVehicleColoursItsArrowResetsThePreviousAndCarriesTheCamera()
 	{
 		var first = Data.Vehicle(1, Data.Origin);
