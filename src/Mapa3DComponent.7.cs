@@ -29,62 +29,33 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
                     {
                         if (item is DispositivoTrabalhandoPorAplicacao dispositivo)
                         {
-                            // All eight layers are created before any handler is attached or any
-                            // reading is added. Handlers and AddPolygonImutable look layers up by
-                            // Identidade, so the layers have to exist first.
-                            CreateKdTreeLayer(TelemetryType.Continues, dispositivo.Identidade, dispositivo.ColecaoTelemetriaContinua.Legenda);
-                            CreateKdTreeLayer(TelemetryType.ContinuesSummarized, dispositivo.Identidade, dispositivo.ColecaoTelemetriaContinuaResumida.Legenda);
-                            CreateKdTreeLayer(TelemetryType.Intermittent, dispositivo.Identidade, dispositivo.ColecaoTelemetriaIntermitente.Legenda);
-                            CreateKdTreeLayer(TelemetryType.IntermittentSummarized, dispositivo.Identidade, dispositivo.ColecaoTelemetriaIntermitenteResumida.Legenda);
-                            CreateKdTreeLayer(TelemetryType.Punctual, dispositivo.Identidade, dispositivo.ColecaoTelemetriaPontual.Legenda);
-                            CreateKdTreeLayer(TelemetryType.PunctualSummarized, dispositivo.Identidade, dispositivo.ColecaoTelemetriaPontualResumida.Legenda);
-                            CreateKdTreeLayer(TelemetryType.AlarmNotification, dispositivo.Identidade, dispositivo.ColecaoApontamentoAlarme.Legenda);
-                            CreateKdTreeLayer(TelemetryType.AlarmNotificationSummarized, dispositivo.Identidade, dispositivo.ColecaoApontamentoAlarmeResumido.Legenda);
+                            AddDeviceLayers(dispositivo);
 
-
-                            // Each collection subscribes first and then draws the readings it
-                            // already holds. Readings added later reach the layer through the
-                            // CollectionChanged handler.
+                            // Readings added later reach the layers through the CollectionChanged
+                            // handlers.
                             dispositivo.ColecaoTelemetriaContinua.PropertyChanged += ColecaoTelemetriaContinua_PropertyChanged;
                             dispositivo.ColecaoTelemetriaContinua.Telemetrias.CollectionChanged += ColecaoTelemetriaContinua_CollectionChanged;
-                            for (int x = 0; x < dispositivo.ColecaoTelemetriaContinua.Telemetrias.Count; x++)
-                                AddPolygonImutable(dispositivo.ColecaoTelemetriaContinua.Telemetrias[x]);
 
                             dispositivo.ColecaoTelemetriaContinuaResumida.PropertyChanged += ColecaoTelemetriaContinuaResumida_PropertyChanged;
                             dispositivo.ColecaoTelemetriaContinuaResumida.Telemetrias.CollectionChanged += ColecaoTelemetriaContinuaResumida_CollectionChanged;
-                            for (int x = 0; x < dispositivo.ColecaoTelemetriaContinuaResumida.Telemetrias.Count; x++)
-                                AddPolygonImutable(dispositivo.ColecaoTelemetriaContinuaResumida.Telemetrias[x]);
 
                             dispositivo.ColecaoTelemetriaIntermitente.PropertyChanged += ColecaoTelemetriaIntermitente_PropertyChanged;
                             dispositivo.ColecaoTelemetriaIntermitente.Telemetrias.CollectionChanged += ColecaoTelemetriaIntermitente_CollectionChanged;
-                            for (int x = 0; x < dispositivo.ColecaoTelemetriaIntermitente.Telemetrias.Count; x++)
-                                AddPolygonImutable(dispositivo.ColecaoTelemetriaIntermitente.Telemetrias[x]);
 
                             dispositivo.ColecaoTelemetriaIntermitenteResumida.PropertyChanged += ColecaoTelemetriaIntermitenteResumida_PropertyChanged;
                             dispositivo.ColecaoTelemetriaIntermitenteResumida.Telemetrias.CollectionChanged += ColecaoTelemetriaIntermitenteResumida_CollectionChanged;
-                            for (int x = 0; x < dispositivo.ColecaoTelemetriaIntermitenteResumida.Telemetrias.Count; x++)
-                                AddPolygonImutable(dispositivo.ColecaoTelemetriaIntermitenteResumida.Telemetrias[x]);
 
                             dispositivo.ColecaoTelemetriaPontual.PropertyChanged += ColecaoTelemetriaPontual_PropertyChanged;
                             dispositivo.ColecaoTelemetriaPontual.Telemetrias.CollectionChanged += ColecaoTelemetriaPontual_CollectionChanged;
-                            for (int x = 0; x < dispositivo.ColecaoTelemetriaPontual.Telemetrias.Count; x++)
-                                AddPolygonImutable(dispositivo.ColecaoTelemetriaPontual.Telemetrias[x]);
 
                             dispositivo.ColecaoTelemetriaPontualResumida.PropertyChanged += ColecaoTelemetriaPontualResumida_PropertyChanged;
                             dispositivo.ColecaoTelemetriaPontualResumida.Telemetrias.CollectionChanged += ColecaoTelemetriaPontualResumida_CollectionChanged;
-                            for (int x = 0; x < dispositivo.ColecaoTelemetriaPontualResumida.Telemetrias.Count; x++)
-                                AddPolygonImutable(dispositivo.ColecaoTelemetriaPontualResumida.Telemetrias[x]);
 
                             dispositivo.ColecaoApontamentoAlarme.PropertyChanged += ColecaoApontamentoAlarme_PropertyChanged;
                             dispositivo.ColecaoApontamentoAlarme.Alarmes.CollectionChanged += ColecaoApontamentoAlarme_CollectionChanged;
-                            for (int x = 0; x < dispositivo.ColecaoApontamentoAlarme.Alarmes.Count; x++)
-                                AddPolygonImutable(dispositivo.ColecaoApontamentoAlarme.Alarmes[x]);
 
                             dispositivo.ColecaoApontamentoAlarmeResumido.PropertyChanged += ColecaoApontamentoAlarmeResumido_PropertyChanged;
                             dispositivo.ColecaoApontamentoAlarmeResumido.Alarmes.CollectionChanged += ColecaoApontamentoAlarmeResumido_CollectionChanged;
-                            for (int x = 0; x < dispositivo.ColecaoApontamentoAlarmeResumido.Alarmes.Count; x++)
-                                AddPolygonImutable(dispositivo.ColecaoApontamentoAlarmeResumido.Alarmes[x]);
-
                         }
                     }
                 }
@@ -220,6 +191,46 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
                 RemoveAllLayers();
                 break;
         }
+    }
+
+    /// <summary>
+    /// All eight layers are created before any reading is added, since AddPolygonImutable looks
+    /// layers up by Identidade. Then the readings and alarms the device already holds are drawn.
+    /// </summary>
+    private void AddDeviceLayers(DispositivoTrabalhandoPorAplicacao dispositivo)
+    {
+        CreateKdTreeLayer(TelemetryType.Continues, dispositivo.Identidade, dispositivo.ColecaoTelemetriaContinua.Legenda);
+        CreateKdTreeLayer(TelemetryType.ContinuesSummarized, dispositivo.Identidade, dispositivo.ColecaoTelemetriaContinuaResumida.Legenda);
+        CreateKdTreeLayer(TelemetryType.Intermittent, dispositivo.Identidade, dispositivo.ColecaoTelemetriaIntermitente.Legenda);
+        CreateKdTreeLayer(TelemetryType.IntermittentSummarized, dispositivo.Identidade, dispositivo.ColecaoTelemetriaIntermitenteResumida.Legenda);
+        CreateKdTreeLayer(TelemetryType.Punctual, dispositivo.Identidade, dispositivo.ColecaoTelemetriaPontual.Legenda);
+        CreateKdTreeLayer(TelemetryType.PunctualSummarized, dispositivo.Identidade, dispositivo.ColecaoTelemetriaPontualResumida.Legenda);
+        CreateKdTreeLayer(TelemetryType.AlarmNotification, dispositivo.Identidade, dispositivo.ColecaoApontamentoAlarme.Legenda);
+        CreateKdTreeLayer(TelemetryType.AlarmNotificationSummarized, dispositivo.Identidade, dispositivo.ColecaoApontamentoAlarmeResumido.Legenda);
+
+        for (int x = 0; x < dispositivo.ColecaoTelemetriaContinua.Telemetrias.Count; x++)
+            AddPolygonImutable(dispositivo.ColecaoTelemetriaContinua.Telemetrias[x]);
+
+        for (int x = 0; x < dispositivo.ColecaoTelemetriaContinuaResumida.Telemetrias.Count; x++)
+            AddPolygonImutable(dispositivo.ColecaoTelemetriaContinuaResumida.Telemetrias[x]);
+
+        for (int x = 0; x < dispositivo.ColecaoTelemetriaIntermitente.Telemetrias.Count; x++)
+            AddPolygonImutable(dispositivo.ColecaoTelemetriaIntermitente.Telemetrias[x]);
+
+        for (int x = 0; x < dispositivo.ColecaoTelemetriaIntermitenteResumida.Telemetrias.Count; x++)
+            AddPolygonImutable(dispositivo.ColecaoTelemetriaIntermitenteResumida.Telemetrias[x]);
+
+        for (int x = 0; x < dispositivo.ColecaoTelemetriaPontual.Telemetrias.Count; x++)
+            AddPolygonImutable(dispositivo.ColecaoTelemetriaPontual.Telemetrias[x]);
+
+        for (int x = 0; x < dispositivo.ColecaoTelemetriaPontualResumida.Telemetrias.Count; x++)
+            AddPolygonImutable(dispositivo.ColecaoTelemetriaPontualResumida.Telemetrias[x]);
+
+        for (int x = 0; x < dispositivo.ColecaoApontamentoAlarme.Alarmes.Count; x++)
+            AddPolygonImutable(dispositivo.ColecaoApontamentoAlarme.Alarmes[x]);
+
+        for (int x = 0; x < dispositivo.ColecaoApontamentoAlarmeResumido.Alarmes.Count; x++)
+            AddPolygonImutable(dispositivo.ColecaoApontamentoAlarmeResumido.Alarmes[x]);
     }
 
     /// <summary>
