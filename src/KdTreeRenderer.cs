@@ -159,8 +159,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
             if (vertexPosition + polygon.Vertices.Length > vertices.Length)
             {
-                // One growth step of 18 times geometryCount floats may not hold a polygon longer
-                // than that; the copy that follows then throws.
+                // A quad is 18 floats, so one growth step of 18 times geometryCount floats holds it.
                 uint size = (uint)vertices.Length + 18 * geometryCount;
                 float[] tmp = new float[size];
                 Array.Copy(vertices, tmp, vertices.Length);
@@ -190,7 +189,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
             if (vertexPosition + polygon.Vertices.Length > vertices.Length)
             {
-                uint size = (uint)vertices.Length + 18 * geometryCount;
+                // Grows by one step of 18 times geometryCount floats, or by the whole polygon when
+                // that is longer, so the copy below always fits.
+                uint size = (uint)vertices.Length + Math.Max(18 * geometryCount, (uint)polygon.Vertices.Length);
                 float[] tmp = new float[size];
                 Array.Copy(vertices, tmp, vertices.Length);
                 vertices = tmp;
@@ -221,7 +222,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
             if (vertexPosition + polygon.Vertices.Length > vertices.Length)
             {
-                uint size = (uint)vertices.Length + 18 * geometryCount;
+                uint size = (uint)vertices.Length + Math.Max(18 * geometryCount, (uint)polygon.Vertices.Length);
                 float[] tmp = new float[size];
                 Array.Copy(vertices, tmp, vertices.Length);
                 vertices = tmp;

@@ -56,6 +56,16 @@ public class KdTreeLayerTests
 		Assert.Equal([2f], polygons.Values(Vector2.Zero));
 	}
 
+	[Fact]
+	public void PolygonsAndPolylinesLongerThanOneGrowthStepAreStored()
+	{
+		var layer = new Layer(LayerType.Polygon, geometryCount: 1, updateDistance: 0, maxFind: 10);
+		layer.Tree.AddPolygon(new Polygon3D(Enumerable.Range(0, 10).Select(i => new Vector2(MathF.Cos(i * 0.6f), MathF.Sin(i * 0.6f))).ToArray(), 4));
+		layer.Tree.AddPolyline(new Polyline3D([Vector2.Zero, Vector2.UnitX, Vector2.One, Vector2.UnitY], 5, 1, Polyline3D.JointStyle.CornerMitter));
+
+		Assert.Equal([4f, 5f], layer.Values(Vector2.Zero).Distinct().Order());
+	}
+
 	/// <summary>
 	/// A KdTreeLayer of one type that takes unit squares (or points) and reads back the value of each item it would draw.
 	/// </summary>
