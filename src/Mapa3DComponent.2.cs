@@ -51,6 +51,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
             // Calculate the camera's forward direction vector
             Vector3 forward = Vector3.Transform(screenSpaceDirection, transformCamera.worldTransform.Rotation);
 
+            // A camera looking level with the ground has no distance to it, so the scroll is ignored.
+            if (MathF.Abs(forward.Y) < 1e-6) return;
+
             // Calculate the camera's distance to the ground plane
             float distanceToIntersection = DistanceFromPointToXZPlaneAlongDirection(transformCamera.worldTransform.Position, forward);
 
@@ -64,8 +67,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         /// <summary>
         /// Returns the absolute height of the point above or below Y = 0. The direction is only
         /// used to reject near-horizontal rays. A direction with |Y| &lt; 1e-6 throws, so OnScroll
-        /// throws while the camera looks parallel to the ground. Example: point (5, 20, 3) gives 20
-        /// for any direction that is not horizontal.
+        /// does not call it while the camera looks parallel to the ground. Example: point (5, 20, 3)
+        /// gives 20 for any direction that is not horizontal.
         /// </summary>
         private static float DistanceFromPointToXZPlaneAlongDirection(Vector3 point, Vector3 direction)
         {
@@ -337,9 +340,6 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
             // Queued before the AddImplement calls below, so it runs first when the queue drains.
             mapa3DComponent.ClearImplements();
 
-            if (mapa3DComponent.Implements == null)
-                return;
-
             if (oldCollection != null)
             {
                 foreach (var controlador in oldCollection)
@@ -349,8 +349,14 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     // detached.
                     if (mapa3DComponent.eventCollectionHandlerDictionary.TryGetValue($"{controlador.Identidade}", out NotifyCollectionChangedEventHandler? h))
                         ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged -= h;
+
+                    for (int i = 0; i < controlador.Secoes.Count; i++)
+                        controlador.Secoes[i].PropertyChanged -= mapa3DComponent.SectionPropertyChange(controlador.Identidade, i);
                 }
             }
+
+            if (mapa3DComponent.Implements == null)
+                return;
 
             if (newCollection != null)
             {
@@ -405,6 +411,13 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     }
                 case NotifyCollectionChangedAction.Remove:
                     {
+                        foreach (Controlador controlador in e.OldItems!)
+                        {
+                            ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged -= OnSecoesControlador_CollectionChanged(controlador.Identidade);
+                            for (int i = 0; i < controlador.Secoes.Count; i++)
+                                controlador.Secoes[i].PropertyChanged -= SectionPropertyChange(controlador.Identidade, i);
+                        }
+
                         // The clear is queued ahead of the re-adds below, so the rebuild starts
                         // from an empty implements map.
                         ClearImplements();
@@ -427,8 +440,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
         /// <summary>
         /// Builds a handler bound to one controller identity and records it in
-        /// eventCollectionHandlerDictionary. A later call for the same identity replaces the stored
-        /// handler, so only the newest instance is kept there.
+        /// eventCollectionHandlerDictionary. A later call for the same identity returns the stored
+        /// handler, so it can be detached.
         /// </summary>
         NotifyCollectionChangedEventHandler OnSecoesControlador_CollectionChanged(IdentidadeDispositivoControlando identidadeControlador)
         {
@@ -438,17 +451,16 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
             if (eventCollectionHandlerDictionary.TryAdd($"{identidadeControlador}", eventCollection))
                 return eventCollection;
 
-            eventCollectionHandlerDictionary.Remove($"{identidadeControlador}");
-            eventCollectionHandlerDictionary.Add($"{identidadeControlador}", eventCollection);
-            return eventCollection;
+            return eventCollectionHandlerDictionary[$"{identidadeControlador}"];
         }
 
     /// <summary>
     /// Only the "Status" property matters. The flag is stored first, then the implement is
     /// recoloured if its pivot is already in the scene. The pivot may still be pending in the
-    /// queue.
+    /// queue. One handler is kept per controller identity and section index, so it can be
+    /// detached.
     /// </summary>
-    PropertyChangedEventHandler SectionPropertyChange(IdentidadeDispositivoControlando identidadeControlador, int indexSecao) => new PropertyChangedEventHandler(
+    PropertyChangedEventHandler SectionPropertyChange(IdentidadeDispositivoControlando identidadeControlador, int indexSecao) => sectionHandlerDictionary.TryGetValue($"{identidadeControlador}/{indexSecao}", out var handler) ? handler : sectionHandlerDictionary[$"{identidadeControlador}/{indexSecao}"] = new PropertyChangedEventHandler(
         (object? sender, PropertyChangedEventArgs args) =>
         {
             if (sender != null)
@@ -611,9 +623,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         }
 
         /// <summary>
-        /// Same pattern as implements: handlers move to the new collection, and each line is wired
-        /// with handlers bound to its index. Then all lines are cleared and re-added from the
-        /// current value.
+        /// Same pattern as implements: handlers move to the new collection, and each line is wired.
+        /// Then all lines are cleared and re-added from the current value.
         /// </summary>
         private static void ColecaoDeInformacaoShapeLinhaMutablePropertyChanged(Mapa3DComponent map3D, AvaloniaPropertyChangedEventArgs e)
         {
@@ -636,8 +647,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 {
                     var line = oldCollection[i];
 
-                    ((INotifyCollectionChanged)line.Linhas).CollectionChanged -= map3D.InformacaoShapeLinhaMutable_CollectionChanged(i);
-                    line.PropertyChanged -= map3D.InformacaoShapeLinhaMutable_PropertyChanged(i);
+                    ((INotifyCollectionChanged)line.Linhas).CollectionChanged -= map3D.InformacaoShapeLinhaMutable_CollectionChanged;
+                    line.PropertyChanged -= map3D.InformacaoShapeLinhaMutable_PropertyChanged;
                 }
             }
 
@@ -647,8 +658,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 {
                     var line = newCollection[i];
 
-                    ((INotifyCollectionChanged)line.Linhas).CollectionChanged += map3D.InformacaoShapeLinhaMutable_CollectionChanged(i);
-                    line.PropertyChanged += map3D.InformacaoShapeLinhaMutable_PropertyChanged(i);
+                    ((INotifyCollectionChanged)line.Linhas).CollectionChanged += map3D.InformacaoShapeLinhaMutable_CollectionChanged;
+                    line.PropertyChanged += map3D.InformacaoShapeLinhaMutable_PropertyChanged;
                 }
             }
 
@@ -668,12 +679,18 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         }
 
         /// <summary>
-        /// Line layers are addressed by position in the collection. Add wires handlers with
-        /// NewStartingIndex, Remove drops the layer at OldStartingIndex, and Replace rewrites the
-        /// layer in place.
+        /// Line layers are addressed by position in the collection. Add wires handlers, Remove drops
+        /// the layer at OldStartingIndex, and Replace rewrites the layer in place. Removed and
+        /// replaced lines are unwired.
         /// </summary>
         private void ColecaoInformacaoShapeLinhaMutable_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
+            foreach (var line in e.OldItems?.Cast<InformacaoShapeLinha>() ?? [])
+            {
+                ((INotifyCollectionChanged)line.Linhas).CollectionChanged -= InformacaoShapeLinhaMutable_CollectionChanged;
+                line.PropertyChanged -= InformacaoShapeLinhaMutable_PropertyChanged;
+            }
+
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
@@ -685,12 +702,12 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                                 InformacaoShapeLinha line = ((InformacaoShapeLinha)newItem);
 
                                 // Remove
-                                ((INotifyCollectionChanged)line.Linhas).CollectionChanged -= InformacaoShapeLinhaMutable_CollectionChanged(e.NewStartingIndex);
-                                line.PropertyChanged -= InformacaoShapeLinhaMutable_PropertyChanged(e.NewStartingIndex);
+                                ((INotifyCollectionChanged)line.Linhas).CollectionChanged -= InformacaoShapeLinhaMutable_CollectionChanged;
+                                line.PropertyChanged -= InformacaoShapeLinhaMutable_PropertyChanged;
 
                                 // Adiciona
-                                ((INotifyCollectionChanged)line.Linhas).CollectionChanged += InformacaoShapeLinhaMutable_CollectionChanged(e.NewStartingIndex);
-                                line.PropertyChanged += InformacaoShapeLinhaMutable_PropertyChanged(e.NewStartingIndex);
+                                ((INotifyCollectionChanged)line.Linhas).CollectionChanged += InformacaoShapeLinhaMutable_CollectionChanged;
+                                line.PropertyChanged += InformacaoShapeLinhaMutable_PropertyChanged;
 
                                 AddLine(line);
                             }
@@ -699,8 +716,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     }
                 case NotifyCollectionChangedAction.Remove:
                     {
-                        // Only the first removed position is passed. Later lines keep the indices
-                        // their handlers were bound to.
+                        // Only the first removed position is passed.
                         RemoveLineLayer(e.OldStartingIndex);
                         break;
                     }
@@ -716,12 +732,12 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                                 InformacaoShapeLinha line = ((InformacaoShapeLinha)newItem);
 
                                 // Remove
-                                ((INotifyCollectionChanged)line.Linhas).CollectionChanged -= InformacaoShapeLinhaMutable_CollectionChanged(e.NewStartingIndex);
-                                line.PropertyChanged -= InformacaoShapeLinhaMutable_PropertyChanged(e.NewStartingIndex);
+                                ((INotifyCollectionChanged)line.Linhas).CollectionChanged -= InformacaoShapeLinhaMutable_CollectionChanged;
+                                line.PropertyChanged -= InformacaoShapeLinhaMutable_PropertyChanged;
 
                                 // Adiciona
-                                ((INotifyCollectionChanged)line.Linhas).CollectionChanged += InformacaoShapeLinhaMutable_CollectionChanged(e.NewStartingIndex);
-                                line.PropertyChanged += InformacaoShapeLinhaMutable_PropertyChanged(e.NewStartingIndex);
+                                ((INotifyCollectionChanged)line.Linhas).CollectionChanged += InformacaoShapeLinhaMutable_CollectionChanged;
+                                line.PropertyChanged += InformacaoShapeLinhaMutable_PropertyChanged;
 
                                 // Change Line
                                 SetLine(line, e.NewStartingIndex);
@@ -733,14 +749,21 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         }
 
         /// <summary>
-        /// The index is captured once. Property events then always target lines[index], whatever
-        /// the line's current position.
+        /// The index is the line's position in the collection when the event arrives, so events
+        /// target lines[index] whatever was removed before it. A line no longer in the collection
+        /// is ignored.
         /// </summary>
-        PropertyChangedEventHandler InformacaoShapeLinhaMutable_PropertyChanged(int index) => new PropertyChangedEventHandler(
-                (object? sender, PropertyChangedEventArgs args) => { if (sender != null) InformacaoShapeLinhaMutablePropertyChanged(sender, args, index); });
+        void InformacaoShapeLinhaMutable_PropertyChanged(object? sender, PropertyChangedEventArgs args)
+        {
+            int index = ColecaoDeInformacaoShapeLinhaMutable?.IndexOf((InformacaoShapeLinha)sender!) ?? -1;
+            if (index >= 0) InformacaoShapeLinhaMutablePropertyChanged(sender!, args, index);
+        }
 
-        NotifyCollectionChangedEventHandler InformacaoShapeLinhaMutable_CollectionChanged(int index) => new NotifyCollectionChangedEventHandler(
-                (object? sender, NotifyCollectionChangedEventArgs args) => { if (sender != null) InformacaoShapeLinhaMutableCollectionChanged(sender, args, index); });
+        void InformacaoShapeLinhaMutable_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs args)
+        {
+            int index = ColecaoDeInformacaoShapeLinhaMutable?.ToList().FindIndex(x => x.Linhas == sender) ?? -1;
+            if (index >= 0) InformacaoShapeLinhaMutableCollectionChanged(sender!, args, index);
+        }
 
         /// <summary>
         /// Visibility and legend changes are applied in place. A column change rebuilds the layer in

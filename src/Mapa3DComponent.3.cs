@@ -58,14 +58,14 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 					break;
 				case NotifyCollectionChangedAction.Remove: // Foi removida a camada de linhas.
 
-					this.RemoveLineLayer(index);
+					// Remove and Reset rebuild this layer in its own place from the lines it
+					// still holds, so the other layers keep their positions.
+					this.SetLine(ColecaoDeInformacaoShapeLinhaMutable[index], index);
 
 					break;
 				case NotifyCollectionChangedAction.Reset: // Foi reiniciado a lista de linhas
 
-					// Reset removes only the layer at index, so this layer goes away and the
-					// others stay.
-					this.RemoveLineLayer(index);
+					this.SetLine(ColecaoDeInformacaoShapeLinhaMutable[index], index);
 
 					break;
 				case NotifyCollectionChangedAction.Replace: // Foi substituido valores dentro de uma camada de linhas.

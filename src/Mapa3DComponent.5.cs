@@ -307,9 +307,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 {
                     var infoShape = oldColecaoShapePonto[i];
 
-                    (infoShape.Pontos as INotifyCollectionChanged).CollectionChanged -= map3D.InformacaoShapePontoMutable_CollectionChanged(i);
+                    (infoShape.Pontos as INotifyCollectionChanged).CollectionChanged -= map3D.InformacaoShapePontoMutable_CollectionChanged;
 
-                    infoShape.PropertyChanged -= map3D.InformacaoShapePontoMutable_PropertyChanged(i);
+                    infoShape.PropertyChanged -= map3D.InformacaoShapePontoMutable_PropertyChanged;
                 }
             }
 
@@ -319,9 +319,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 {
                     var infoShape = newColecaoShapePonto[i];
 
-                    (infoShape.Pontos as INotifyCollectionChanged).CollectionChanged += map3D.InformacaoShapePontoMutable_CollectionChanged(i);
+                    (infoShape.Pontos as INotifyCollectionChanged).CollectionChanged += map3D.InformacaoShapePontoMutable_CollectionChanged;
 
-                    infoShape.PropertyChanged += map3D.InformacaoShapePontoMutable_PropertyChanged(i);
+                    infoShape.PropertyChanged += map3D.InformacaoShapePontoMutable_PropertyChanged;
                 }
             }
 
@@ -344,26 +344,31 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
         /// <summary>
         /// Keeps point layers in step with changes to the outer collection. Only Add, Remove, Reset
-        /// and Replace are handled, and Move is ignored.
+        /// and Replace are handled, and Move is ignored. Removed and replaced items are unwired.
         /// </summary>
         private void ColecaoInformacaoShapePontoMutable_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
+            foreach (var shapePonto in e.OldItems?.Cast<InformacaoShapePonto>() ?? [])
+            {
+                (shapePonto.Pontos as INotifyCollectionChanged).CollectionChanged -= InformacaoShapePontoMutable_CollectionChanged;
+
+                shapePonto.PropertyChanged -= InformacaoShapePontoMutable_PropertyChanged;
+            }
+
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
                     if (e.NewItems != null)
                     {
-                        // Every item in one Add event gets the same NewStartingIndex. The captured
-                        // index is only exact for single-item adds.
                         foreach (var shapePonto in e.NewItems.Cast<InformacaoShapePonto>())
                         {
-                            (shapePonto.Pontos as INotifyCollectionChanged).CollectionChanged -= this.InformacaoShapePontoMutable_CollectionChanged(e.NewStartingIndex);
+                            (shapePonto.Pontos as INotifyCollectionChanged).CollectionChanged -= this.InformacaoShapePontoMutable_CollectionChanged;
 
-                            shapePonto.PropertyChanged -= InformacaoShapePontoMutable_PropertyChanged(e.NewStartingIndex);
+                            shapePonto.PropertyChanged -= InformacaoShapePontoMutable_PropertyChanged;
 
-                            (shapePonto.Pontos as INotifyCollectionChanged).CollectionChanged += InformacaoShapePontoMutable_CollectionChanged(e.NewStartingIndex);
+                            (shapePonto.Pontos as INotifyCollectionChanged).CollectionChanged += InformacaoShapePontoMutable_CollectionChanged;
 
-                            shapePonto.PropertyChanged += InformacaoShapePontoMutable_PropertyChanged(e.NewStartingIndex);
+                            shapePonto.PropertyChanged += InformacaoShapePontoMutable_PropertyChanged;
 
                             this.AddPoint(shapePonto);
                         }
@@ -386,13 +391,13 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     {
                         foreach (var shapePonto in e.NewItems.Cast<InformacaoShapePonto>())
                         {
-                            (shapePonto.Pontos as INotifyCollectionChanged).CollectionChanged -= this.InformacaoShapePontoMutable_CollectionChanged(e.NewStartingIndex);
+                            (shapePonto.Pontos as INotifyCollectionChanged).CollectionChanged -= this.InformacaoShapePontoMutable_CollectionChanged;
 
-                            shapePonto.PropertyChanged -= InformacaoShapePontoMutable_PropertyChanged(e.NewStartingIndex);
+                            shapePonto.PropertyChanged -= InformacaoShapePontoMutable_PropertyChanged;
 
-                            (shapePonto.Pontos as INotifyCollectionChanged).CollectionChanged += InformacaoShapePontoMutable_CollectionChanged(e.NewStartingIndex);
+                            (shapePonto.Pontos as INotifyCollectionChanged).CollectionChanged += InformacaoShapePontoMutable_CollectionChanged;
 
-                            shapePonto.PropertyChanged += InformacaoShapePontoMutable_PropertyChanged(e.NewStartingIndex);
+                            shapePonto.PropertyChanged += InformacaoShapePontoMutable_PropertyChanged;
 
                             // The layer at NewStartingIndex is overwritten in place.
                             this.SetPoint(shapePonto, e.NewStartingIndex);
@@ -404,38 +409,34 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         }
 
         /// <summary>
-        /// Wraps the handler so that it carries the layer position it was created for.
+        /// The layer position is the sender's position in the collection when the event arrives,
+        /// so it stays right after other layers are removed. A layer no longer in the collection is
+        /// ignored.
         /// </summary>
-        private PropertyChangedEventHandler InformacaoShapePontoMutable_PropertyChanged(int index)
+        private void InformacaoShapePontoMutable_PropertyChanged(object? sender, PropertyChangedEventArgs args)
         {
-            return (sender, args) =>
+            int index = ColecaoDeInformacaoShapePontoMutable?.IndexOf((InformacaoShapePonto)sender!) ?? -1;
+            if (index >= 0)
             {
-                if (sender != null)
-                {
-                    InformacaoShapePontoMutable_PropertyChanged(sender, args, index);
-                }
-            };
+                InformacaoShapePontoMutable_PropertyChanged(sender!, args, index);
+            }
         }
 
         /// <summary>
-        /// Same idea as the property wrapper: the layer position is captured when the handler is
-        /// created.
+        /// Same idea as the property handler: the layer is the one whose Pontos raised the event.
         /// </summary>
-        private NotifyCollectionChangedEventHandler InformacaoShapePontoMutable_CollectionChanged(int index)
+        private void InformacaoShapePontoMutable_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs args)
         {
-            return (sender, args) =>
+            int index = ColecaoDeInformacaoShapePontoMutable?.ToList().FindIndex(x => x.Pontos == sender) ?? -1;
+            if (index >= 0)
             {
-                if (sender != null)
-                {
-                    InformacaoShapePontoMutableCollectionChanged(sender, args, index);
-                }
-            };
+                InformacaoShapePontoMutableCollectionChanged(sender!, args, index);
+            }
         }
 
         /// <summary>
-        /// The index points into circles and is the position captured when the listener was
-        /// attached. Visivel and Legenda change only that layer. Coluna rebuilds the layer in its
-        /// own place.
+        /// The index points into circles. Visivel and Legenda change only that layer. Coluna
+        /// rebuilds the layer in its own place.
         /// </summary>
         private void InformacaoShapePontoMutable_PropertyChanged(object sender, PropertyChangedEventArgs e, int index)
         {
@@ -488,13 +489,14 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
                         break;
 
-                    // Both Remove and Reset drop the whole layer rather than single points.
+                    // Remove and Reset rebuild the layer in its own place from the points it still
+                    // holds.
                     case NotifyCollectionChangedAction.Remove:
-                        RemovePointLayer(index);
+                        SetPoint(ColecaoDeInformacaoShapePontoMutable[index], index);
                         break;
 
                     case NotifyCollectionChangedAction.Reset:
-                        RemovePointLayer(index);
+                        SetPoint(ColecaoDeInformacaoShapePontoMutable[index], index);
                         break;
 
                     case NotifyCollectionChangedAction.Replace:
@@ -545,9 +547,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 {
                     var infoShape = oldColecaoShapePoligono[i];
 
-                    (infoShape.Poligonos as INotifyCollectionChanged).CollectionChanged -= map3D.InformacaoShapePoligonoMutable_CollectionChanged(i);
+                    (infoShape.Poligonos as INotifyCollectionChanged).CollectionChanged -= map3D.InformacaoShapePoligonoMutable_CollectionChanged;
 
-                    infoShape.PropertyChanged -= map3D.InformacaoShapePoligonoMutable_PropertyChanged(i);
+                    infoShape.PropertyChanged -= map3D.InformacaoShapePoligonoMutable_PropertyChanged;
                 }
             }
 
@@ -557,9 +559,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 {
                     var infoShape = newColecaoShapePoligono[i];
 
-                    (infoShape.Poligonos as INotifyCollectionChanged).CollectionChanged += map3D.InformacaoShapePoligonoMutable_CollectionChanged(i);
+                    (infoShape.Poligonos as INotifyCollectionChanged).CollectionChanged += map3D.InformacaoShapePoligonoMutable_CollectionChanged;
 
-                    infoShape.PropertyChanged += map3D.InformacaoShapePoligonoMutable_PropertyChanged(i);
+                    infoShape.PropertyChanged += map3D.InformacaoShapePoligonoMutable_PropertyChanged;
                 }
             }
 
@@ -580,11 +582,18 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         }
 
         /// <summary>
-        /// Keeps polygon layers in step with the outer collection, and Move is not handled. In an
-        /// Add event, all items share NewStartingIndex.
+        /// Keeps polygon layers in step with the outer collection, and Move is not handled. Removed
+        /// and replaced items are unwired.
         /// </summary>
         private void ColecaoInformacaoShapePoligonoMutable_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
+            foreach (var shapePoligono in e.OldItems?.Cast<InformacaoShapePoligono>() ?? [])
+            {
+                (shapePoligono.Poligonos as INotifyCollectionChanged).CollectionChanged -= InformacaoShapePoligonoMutable_CollectionChanged;
+
+                shapePoligono.PropertyChanged -= InformacaoShapePoligonoMutable_PropertyChanged;
+            }
+
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
@@ -592,13 +601,13 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     {
                         foreach (var shapePoligono in e.NewItems.Cast<InformacaoShapePoligono>())
                         {
-                            (shapePoligono.Poligonos as INotifyCollectionChanged).CollectionChanged -= this.InformacaoShapePoligonoMutable_CollectionChanged(e.NewStartingIndex);
+                            (shapePoligono.Poligonos as INotifyCollectionChanged).CollectionChanged -= this.InformacaoShapePoligonoMutable_CollectionChanged;
 
-                            shapePoligono.PropertyChanged -= InformacaoShapePoligonoMutable_PropertyChanged(e.NewStartingIndex);
+                            shapePoligono.PropertyChanged -= InformacaoShapePoligonoMutable_PropertyChanged;
 
-                            (shapePoligono.Poligonos as INotifyCollectionChanged).CollectionChanged += InformacaoShapePoligonoMutable_CollectionChanged(e.NewStartingIndex);
+                            (shapePoligono.Poligonos as INotifyCollectionChanged).CollectionChanged += InformacaoShapePoligonoMutable_CollectionChanged;
 
-                            shapePoligono.PropertyChanged += InformacaoShapePoligonoMutable_PropertyChanged(e.NewStartingIndex);
+                            shapePoligono.PropertyChanged += InformacaoShapePoligonoMutable_PropertyChanged;
 
                             this.AddPolygon(shapePoligono);
                         }
@@ -619,13 +628,13 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     {
                         foreach (var shapeLinha in e.NewItems.Cast<InformacaoShapePoligono>())
                         {
-                            (shapeLinha.Poligonos as INotifyCollectionChanged).CollectionChanged -= this.InformacaoShapePoligonoMutable_CollectionChanged(e.NewStartingIndex);
+                            (shapeLinha.Poligonos as INotifyCollectionChanged).CollectionChanged -= this.InformacaoShapePoligonoMutable_CollectionChanged;
 
-                            shapeLinha.PropertyChanged -= InformacaoShapePoligonoMutable_PropertyChanged(e.NewStartingIndex);
+                            shapeLinha.PropertyChanged -= InformacaoShapePoligonoMutable_PropertyChanged;
 
-                            (shapeLinha.Poligonos as INotifyCollectionChanged).CollectionChanged += InformacaoShapePoligonoMutable_CollectionChanged(e.NewStartingIndex);
+                            (shapeLinha.Poligonos as INotifyCollectionChanged).CollectionChanged += InformacaoShapePoligonoMutable_CollectionChanged;
 
-                            shapeLinha.PropertyChanged += InformacaoShapePoligonoMutable_PropertyChanged(e.NewStartingIndex);
+                            shapeLinha.PropertyChanged += InformacaoShapePoligonoMutable_PropertyChanged;
 
                             // The layer at NewStartingIndex is overwritten in place.
                             this.SetPolygon(shapeLinha, e.NewStartingIndex);
@@ -636,26 +645,22 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
             }
         }
 
-        private PropertyChangedEventHandler InformacaoShapePoligonoMutable_PropertyChanged(int index)
+        private void InformacaoShapePoligonoMutable_PropertyChanged(object? sender, PropertyChangedEventArgs args)
         {
-            return (sender, args) =>
+            int index = ColecaoDeInformacaoShapePoligonoMutable?.IndexOf((InformacaoShapePoligono)sender!) ?? -1;
+            if (index >= 0)
             {
-                if (sender != null)
-                {
-                    InformacaoShapePoligonoMutable_PropertyChanged(sender, args, index);
-                }
-            };
+                InformacaoShapePoligonoMutable_PropertyChanged(sender!, args, index);
+            }
         }
 
-        private NotifyCollectionChangedEventHandler InformacaoShapePoligonoMutable_CollectionChanged(int index)
+        private void InformacaoShapePoligonoMutable_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs args)
         {
-            return (sender, args) =>
+            int index = ColecaoDeInformacaoShapePoligonoMutable?.ToList().FindIndex(x => x.Poligonos == sender) ?? -1;
+            if (index >= 0)
             {
-                if (sender != null)
-                {
-                    InformacaoShapePoligonoMutableCollectionChanged(sender, args, index);
-                }
-            };
+                InformacaoShapePoligonoMutableCollectionChanged(sender!, args, index);
+            }
         }
 
         /// <summary>
@@ -711,10 +716,10 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                         break;
 
                     case NotifyCollectionChangedAction.Remove:
-                        this.RemovePolygonLayer(index);
+                        this.SetPolygon(ColecaoDeInformacaoShapePoligonoMutable[index], index);
                         break;
 
-                    // Unlike the point version, Reset empties this layer and does not remove it.
+                    // Reset empties this layer in its own place.
                     case NotifyCollectionChangedAction.Reset:
                         this.ClearPolygonLayer(index);
                         break;

@@ -30,6 +30,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
                         if (item is DispositivoTrabalhandoPorAplicacao dispositivo)
                         {
                             AddDeviceLayers(dispositivo);
+                            dispositivosLigados.Add(dispositivo);
 
                             // Readings added later reach the layers through the CollectionChanged
                             // handlers.
@@ -71,6 +72,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
                             // detached. Every subscription made in Add has a matching
                             // unsubscription here, so a removed device no longer updates the map.
                             RemoveLayer(dispositivo.Identidade);
+                            dispositivosLigados.Remove(dispositivo);
 
                             // Each unsubscription has to name the same handler method that Add
                             // attached, or the removed device keeps raising events into this
@@ -113,6 +115,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
                         if (item is DispositivoTrabalhandoPorAplicacao dispositivo)
                         {
                             RemoveLayer(dispositivo.Identidade);
+                            dispositivosLigados.Remove(dispositivo);
 
                             dispositivo.ColecaoTelemetriaContinua.PropertyChanged -= ColecaoTelemetriaContinua_PropertyChanged;
                             dispositivo.ColecaoTelemetriaContinua.Telemetrias.CollectionChanged -= ColecaoTelemetriaContinua_CollectionChanged;
@@ -146,16 +149,10 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
                     {
                         if (item is DispositivoTrabalhandoPorAplicacao dispositivo)
                         {
-                            // Unlike Add, this branch creates layers and attaches handlers but
-                            // draws no readings the new device already holds.
-                            CreateKdTreeLayer(TelemetryType.Continues, dispositivo.Identidade, dispositivo.ColecaoTelemetriaContinua.Legenda);
-                            CreateKdTreeLayer(TelemetryType.ContinuesSummarized, dispositivo.Identidade, dispositivo.ColecaoTelemetriaContinuaResumida.Legenda);
-                            CreateKdTreeLayer(TelemetryType.Intermittent, dispositivo.Identidade, dispositivo.ColecaoTelemetriaIntermitente.Legenda);
-                            CreateKdTreeLayer(TelemetryType.IntermittentSummarized, dispositivo.Identidade, dispositivo.ColecaoTelemetriaIntermitenteResumida.Legenda);
-                            CreateKdTreeLayer(TelemetryType.Punctual, dispositivo.Identidade, dispositivo.ColecaoTelemetriaPontual.Legenda);
-                            CreateKdTreeLayer(TelemetryType.PunctualSummarized, dispositivo.Identidade, dispositivo.ColecaoTelemetriaPontualResumida.Legenda);
-                            CreateKdTreeLayer(TelemetryType.AlarmNotification, dispositivo.Identidade, dispositivo.ColecaoApontamentoAlarme.Legenda);
-                            CreateKdTreeLayer(TelemetryType.AlarmNotificationSummarized, dispositivo.Identidade, dispositivo.ColecaoApontamentoAlarmeResumido.Legenda);
+                            // As in Add, the layers are created and the readings the new device
+                            // already holds are drawn.
+                            AddDeviceLayers(dispositivo);
+                            dispositivosLigados.Add(dispositivo);
 
                             dispositivo.ColecaoTelemetriaContinua.PropertyChanged += ColecaoTelemetriaContinua_PropertyChanged;
                             dispositivo.ColecaoTelemetriaContinua.Telemetrias.CollectionChanged += ColecaoTelemetriaContinua_CollectionChanged;
@@ -184,10 +181,11 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
                     }
                 }
                 break;
-            // Reset carries no OldItems, so the devices cannot be unwired one by one. Only the
-            // layers are dropped here.
+            // Reset carries no OldItems, so the devices wired so far go through the Remove branch
+            // before the layers are dropped.
             case NotifyCollectionChangedAction.Reset:
                 // Ação de limpar a lista inteira
+                DispositivoTrabalhandoPorAplicacao_CollectionChanged(sender, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, dispositivosLigados.ToList()));
                 RemoveAllLayers();
                 break;
         }

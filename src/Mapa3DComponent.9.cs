@@ -15,6 +15,7 @@ using Solribex.Apresentacao.Engine3D.Renderer;
 using Solribex.Apresentacao.Engine3D.SceneComponents.Components;
 using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhando;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosAplicando.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
@@ -57,10 +58,18 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
 
     private Dictionary<string, NotifyCollectionChangedEventHandler> eventCollectionHandlerDictionary = new Dictionary<string, NotifyCollectionChangedEventHandler>();
+    private Dictionary<string, PropertyChangedEventHandler> sectionHandlerDictionary = new Dictionary<string, PropertyChangedEventHandler>();
+    /// <summary>
+    /// The devices and vehicles whose handlers are attached, so a Reset of their list can detach
+    /// them.
+    /// </summary>
+    private List<DispositivoTrabalhandoPorAplicacao> dispositivosLigados = new List<DispositivoTrabalhandoPorAplicacao>();
+    private List<DispositivoTrabalhando> veiculosLigados = new List<DispositivoTrabalhando>();
     /// <summary>
     /// Moves the handlers when Veiculos is replaced. The old collection and its items are detached
     /// before the new ones are attached, so a device present in both lists ends up with exactly one
-    /// PropertyChanged subscription.
+    /// PropertyChanged subscription. Markers of old devices whose Identidade the new collection
+    /// lacks are removed.
     /// </summary>
     private static void VeiculosPropertyChanged(Mapa3DComponent mapa3DComponent, AvaloniaPropertyChangedEventArgs e)
     {
@@ -78,6 +87,9 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
             {
                 var dispositivoTrabalhando = oldValue[i];
                 dispositivoTrabalhando.PropertyChanged -= mapa3DComponent.DispositivoTrabalhando_PropertyChanged;
+                mapa3DComponent.veiculosLigados.Remove(dispositivoTrabalhando);
+                if (newValue?.Any(x => x.Identidade == dispositivoTrabalhando.Identidade) != true)
+                    mapa3DComponent.RemoveVehicle(dispositivoTrabalhando);
             }
 
         if (newValue != null)
@@ -85,11 +97,11 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
             {
                 var dispositivoTrabalhando = newValue[i];
                 dispositivoTrabalhando.PropertyChanged += mapa3DComponent.DispositivoTrabalhando_PropertyChanged;
+                mapa3DComponent.veiculosLigados.Add(dispositivoTrabalhando);
             }
 
-        // A null Veiculos clears every marker. A new collection only adds its devices, so any
-        // marker from the old collection stays unless AddVehicle or an earlier removal takes care
-        // of it.
+        // A null Veiculos clears every marker. A new collection adds its devices; AddVehicle
+        // keeps the marker of an Identidade already shown.
         if (mapa3DComponent.Veiculos == null)
             mapa3DComponent.RemoveAllVehicles();
         else
@@ -99,8 +111,9 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
         }
     }
     /// <summary>
-    /// Reacts to edits of the bound Veiculos collection. Only Add, Remove and Reset are handled;
-    /// Replace and Move leave the markers and the PropertyChanged subscriptions as they were.
+    /// Reacts to edits of the bound Veiculos collection. Replace is handled as a Remove of the old
+    /// devices followed by an Add of the new ones; Move leaves the markers and the PropertyChanged
+    /// subscriptions as they were.
     /// </summary>
     private void Veiculos_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
     {
@@ -112,8 +125,10 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
                     {
                         AddVehicle(dispositivoTrabalhando);
                         dispositivoTrabalhando.PropertyChanged += DispositivoTrabalhando_PropertyChanged;
+                        veiculosLigados.Add(dispositivoTrabalhando);
                     }
                 break;
+            case NotifyCollectionChangedAction.Replace:
             case NotifyCollectionChangedAction.Remove:
                 var newItems = new Collection<DispositivoTrabalhando>();
                 if (e.NewItems != null)
@@ -135,19 +150,18 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
                 foreach (DispositivoTrabalhando dispositivoTrabalhando in oldItems.Except(newItems))
                 {
                     dispositivoTrabalhando.PropertyChanged -= DispositivoTrabalhando_PropertyChanged;
+                    veiculosLigados.Remove(dispositivoTrabalhando);
                     RemoveVehicle(dispositivoTrabalhando);
                 }
+                if (e.Action == NotifyCollectionChangedAction.Replace)
+                    goto case NotifyCollectionChangedAction.Add;
                 break;
-            // On Reset the collection is usually already empty when the event fires, so this loop
-            // may find nothing to unsubscribe. Devices cleared that way can keep their handler
-            // attached while every marker is still removed.
+            // On Reset the collection is usually already empty when the event fires, so the devices
+            // wired so far are the ones unsubscribed, while every marker is removed.
             case NotifyCollectionChangedAction.Reset:
-                var elements = sender as ObservableCollection<DispositivoTrabalhando>;
-                if (elements != null)
-                {
-                    foreach (var item in elements)
-                        item.PropertyChanged -= DispositivoTrabalhando_PropertyChanged;
-                }
+                foreach (var item in veiculosLigados)
+                    item.PropertyChanged -= DispositivoTrabalhando_PropertyChanged;
+                veiculosLigados.Clear();
 
                 RemoveAllVehicles();
                 break;

@@ -127,10 +127,8 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
         scene.SetVisible(entity, true);
         vehicles[dispositivoTrabalhando.Identidade] = entity;
 
-        // First throws when no item in Veiculos has this Identidade, so the vehicle must already
-        // be in the bound collection when the queued action runs; only a null Veiculos yields null
-        // here.
-        DispositivoTrabalhando veiculo = Veiculos?.First(x => x.Identidade == dispositivoTrabalhando.Identidade);
+        // Null when Veiculos is null or holds no item with this Identidade.
+        DispositivoTrabalhando veiculo = Veiculos?.FirstOrDefault(x => x.Identidade == dispositivoTrabalhando.Identidade);
         if (veiculo is not null) {
           int? index = Veiculos?.IndexOf(veiculo);
           // Position and heading are applied only when the vehicle is found in Veiculos; otherwise
@@ -148,7 +146,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
       functionQueue.Enqueue(() => {
         // The camera may be parented to a vehicle's entity by SelectVehicle, so it is moved back
         // to the root before any vehicle entity is removed, keeping the camera out of the removed
-        // tree.
+        // tree. It then follows the selected vehicle again if that one stays.
         scene.MakeParent(scene.Root, camera);
         if (vehicles.TryGetValue(dispositivoTrabalhando.Identidade, out Entity entity)) {
           scene.Remove(entity);
@@ -156,6 +154,8 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
         }
         if (selectedVehicle == dispositivoTrabalhando.Identidade)
           selectedVehicle = null;
+        else if (selectedVehicle != null && vehicles.TryGetValue(selectedVehicle, out Entity selected))
+          scene.MakeParent(selected, camera);
       });
     }
 

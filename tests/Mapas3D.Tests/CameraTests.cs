@@ -110,6 +110,23 @@ public class CameraTests
 		Assert.Equal(TopDown, CameraPosition);
 	}
 
+	[AvaloniaFact]
+	public void WheelIsIgnoredWhileTheCameraLooksLevelWithTheGround()
+	{
+		var map = new Mapa3DComponent();
+		var window = Host.Show(map);
+		for (var i = 0; i < 160; i++)
+			map.ZoomIn();
+		map.ChangeView();
+		Animate();
+		map.ChangeView();
+		Animate();
+		var level = CameraPosition;
+
+		window.MouseWheel(new Point(400, 300), new Vector(0, 1));
+		Assert.Equal(level, CameraPosition);
+	}
+
 	private static void Drag(Window window, double dx, double dy)
 	{
 		window.MouseDown(new Point(400, 300), MouseButton.Left);

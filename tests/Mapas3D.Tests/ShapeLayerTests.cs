@@ -143,8 +143,7 @@ public class ShapeLayerTests
 
 		first.Linhas.RemoveAt(0);
 		Host.Frame(2);
-		Assert.DoesNotContain(0, Shapes.Lines());
-		Assert.Contains(30, Shapes.Lines());
+		Assert.Equal([15, 30], Shapes.Lines());
 	}
 
 	[AvaloniaFact]
@@ -167,8 +166,12 @@ public class ShapeLayerTests
 
 		first.Pontos.RemoveAt(0);
 		Host.Frame(2);
-		Assert.DoesNotContain(0, Shapes.Points());
-		Assert.Contains(30, Shapes.Points());
+		Assert.Equal([15, 30], Shapes.Points());
+
+		first.Pontos.Clear();
+		second.Pontos[0] = Point(35, 5);
+		Host.Frame(2);
+		Assert.Equal([35], Shapes.Points());
 	}
 
 	[AvaloniaFact]
@@ -187,14 +190,14 @@ public class ShapeLayerTests
 		Host.Frame(2);
 		Assert.Contains(30, Shapes.Polygons());
 
+		second.Poligonos.RemoveAt(0);
+		Host.Frame(2);
+		Assert.Equal([0, 15, 30], Shapes.Polygons());
+
 		first.Poligonos.Clear();
 		second.Poligonos[0] = Polygon(35, 5);
 		Host.Frame(2);
 		Assert.Equal([35], Shapes.Polygons());
-
-		second.Poligonos.RemoveAt(0);
-		Host.Frame(2);
-		Assert.Empty(Shapes.Polygons());
 	}
 
 	[AvaloniaFact]
@@ -288,6 +291,34 @@ public class ShapeLayerTests
 		Assert.Equal([0], Shapes.Lines());
 		Assert.Equal([0], Shapes.Points());
 		Assert.Equal([0], Shapes.Polygons());
+	}
+
+	[AvaloniaFact]
+	public void EachLayerFollowsItsOwnItemAfterAnEarlierOneIsRemovedOrTheCollectionIsReplaced()
+	{
+		var lines = new ObservableCollection<InformacaoShapeLinha> { Lines(0), Lines(10), Lines(20) };
+		var points = new ObservableCollection<InformacaoShapePonto> { Points(0), Points(10), Points(20) };
+		var polygons = new ObservableCollection<InformacaoShapePoligono> { Polygons(0), Polygons(10), Polygons(20) };
+		var map = new Mapa3DComponent { ColecaoDeInformacaoShapeLinhaMutable = lines, ColecaoDeInformacaoShapePontoMutable = points, ColecaoDeInformacaoShapePoligonoMutable = polygons };
+		Host.Show(map);
+
+		lines.RemoveAt(0);
+		points.RemoveAt(0);
+		polygons.RemoveAt(0);
+		(lines[1].Visivel, points[1].Visivel, polygons[1].Visivel) = (false, false, false);
+		Host.Frame(2);
+		Assert.Equal([10], Shapes.Lines());
+		Assert.Equal([10], Shapes.Points());
+		Assert.Equal([10], Shapes.Polygons());
+
+		map.ColecaoDeInformacaoShapeLinhaMutable = [Lines(30)];
+		map.ColecaoDeInformacaoShapePontoMutable = [Points(30)];
+		map.ColecaoDeInformacaoShapePoligonoMutable = [Polygons(30)];
+		(lines[0].Visivel, points[0].Visivel, polygons[0].Visivel) = (false, false, false);
+		Host.Frame(2);
+		Assert.Equal([30], Shapes.Lines());
+		Assert.Equal([30], Shapes.Points());
+		Assert.Equal([30], Shapes.Polygons());
 	}
 
 	[AvaloniaFact]

@@ -256,6 +256,7 @@ public class TelemetryTests
 		Assert.Equal(["6x6", "", "", ""], Batches.Points());
 
 		devices.Clear();
+		second.ColecaoTelemetriaPontual.Telemetrias.Add(Readings.Pontual(second, 0, 7));
 		Host.Frame(2);
 		Assert.Empty(Batches.Points());
 		Assert.Empty(Batches.Triangles());

@@ -88,7 +88,32 @@ public class VehicleTests
 		Assert.Empty(Read.Children(arrows[0]));
 		Assert.Equal([camera], Read.Children(arrows[1]));
 		Near.Equal(Read.Position(arrows[1]) + new Vector3(0, 6, 10), camera.Get<TransformComponent>().worldTransform.Position);
+
+		map.Veiculos.Remove(first);
+		Host.Frame();
+		Assert.Equal([camera], Read.Children(arrows[1]));
 	}
+
+	[AvaloniaFact]
+	public void AReplacedVehicleANewVeiculosOrOneAddedOutsideItSwapsTheArrows()
+	{
+		var (first, second, third) = (Data.Vehicle(1, Data.Origin), Data.Vehicle(2, Data.At(10)), Data.Vehicle(3, Data.At(20)));
+		var vehicles = new ObservableCollection<DispositivoTrabalhando> { first, second };
+		var map = new Mapa3DComponent { Veiculos = vehicles };
+		Host.Show(map);
+
+		vehicles[0] = third;
+		third.Status = new() { StatusSensorPosicao = { Posicao = Data.At(30) } };
+		Host.Frame(2);
+		Assert.Equal([10, 30], Norths());
+
+		map.Veiculos = [second];
+		map.AddVehicle(first);
+		Host.Frame(2);
+		Assert.Equal([10, 0], Norths());
+	}
+
+	private static List<int> Norths() => Arrows().Select(a => Shapes.North(Read.Position(a).X)).ToList();
 
 	private static Quaternion Rotation(Entity entity) => entity.Get<TransformComponent>().localTransform.Rotation;
 }
