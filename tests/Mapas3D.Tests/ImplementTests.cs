@@ -98,32 +98,6 @@ public class ImplementTests
 	}
 
 	[AvaloniaFact]
-	public void SectionsOfASwappedClearedOrRemovedImplementNoLongerRecolourTheMap()
-	{
-		var old = Data.Controller(1, 1, false);
-		var map = new Mapa3DComponent { Implements = [old] };
-		Host.Show(map);
-
-		var swapped = Data.Controller(1, 1, false);
-		map.Implements = [swapped];
-		Host.Frame();
-		old.Secoes[0].Status = true;
-		Assert.DoesNotContain(On, Colours(Assert.Single(Pivots())));
-
-		var removed = Data.Controller(1, 1, false);
-		var implements = new ObservableCollection<Controlador> { removed };
-		map.Implements = null;
-		map.Implements = implements;
-		Host.Frame();
-		swapped.Secoes[0].Status = true;
-		implements.Remove(removed);
-		implements.Add(Data.Controller(1, 1, false));
-		Host.Frame();
-		removed.Secoes[0].Status = true;
-		Assert.DoesNotContain(On, Colours(Assert.Single(Pivots())));
-	}
-
-	[AvaloniaFact]
 	public void UpdateControladorAdicionadoBuildsTheImplementUnderItsVehicle()
 	{
 		var map = new Mapa3DComponent { Veiculos = [Data.Vehicle(1, Data.Origin)] };

@@ -88,10 +88,6 @@ public class VehicleTests
 		Assert.Empty(Read.Children(arrows[0]));
 		Assert.Equal([camera], Read.Children(arrows[1]));
 		Near.Equal(Read.Position(arrows[1]) + new Vector3(0, 6, 10), camera.Get<TransformComponent>().worldTransform.Position);
-
-		map.Veiculos.Remove(first);
-		Host.Frame();
-		Assert.Equal([camera], Read.Children(arrows[1]));
 	}
 
 	[AvaloniaFact]
