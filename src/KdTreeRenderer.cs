@@ -15,7 +15,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
     internal sealed class KdTreeLayer : IDisposable
     {
         private uint geometryCount;
-        private TreeNode2D<KdTreePonitElement> kdTreePoint;
+        private TreeNode2D<KdTreePointElement> kdTreePoint;
         private TreeNode2D<KdTreeQuadElement> kdTreeQuad;
         private TreeNode2D<KdTreePolygonElement> kdTreePolygon;
         private GeometryLayerMutable<Circle3D> circles;
@@ -31,7 +31,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         private float updateDistance = 100;
 
         private AtomicBool backbufferFillStart = new AtomicBool(false);
-        private AtomicBool backbufferCompleat = new AtomicBool(false);
+        private AtomicBool backbufferComplete = new AtomicBool(false);
         private AtomicInt usedBackbuffer = new AtomicInt(0);
         private AtomicInt usedBuffer = new AtomicInt(0);
 
@@ -101,7 +101,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
         public void AddPoint(Vector2 position, float radius, float sensor)
         {
-            KdTreePonitElement element = new(new Point2D(position.X, position.Y), vertexPosition);
+            KdTreePointElement element = new(new Point2D(position.X, position.Y), vertexPosition);
             kdTreePoint.AddPoint(element);
 
             // Two triangles covering a square of side radius centred on position; each vertex is
@@ -247,7 +247,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
             // The fill-start flag keeps a second fill from beginning while one is running, and the
             // complete flag keeps a finished back buffer from being overwritten before it is
             // swapped in.
-            if (!backbufferFillStart.Get() && !backbufferCompleat.Get())
+            if (!backbufferFillStart.Get() && !backbufferComplete.Get())
             {
                 backbufferFillStart.Set(true);
 
@@ -283,10 +283,10 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 // Clearing the start flag before setting the complete flag leaves no moment where
                 // both read false while the buffer is ready but not yet swapped.
                 backbufferFillStart.Set(false);
-                backbufferCompleat.Set(true);
+                backbufferComplete.Set(true);
             }
 
-            if (backbufferCompleat.Get())
+            if (backbufferComplete.Get())
             {
                 SwapBuffers();
                 // Once the tree-searched buffer is live, the per-item circles drawn in Draw are
@@ -315,7 +315,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     return drawVertices;
                 }
 
-            if (!backbufferFillStart.Get() && !backbufferCompleat.Get())
+            if (!backbufferFillStart.Get() && !backbufferComplete.Get())
             {
                 backbufferFillStart.Set(true);
 
@@ -344,10 +344,10 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 lastSearchedPosition.Set(position);
 
                 backbufferFillStart.Set(false);
-                backbufferCompleat.Set(true);
+                backbufferComplete.Set(true);
             }
 
-            if (backbufferCompleat.Get())
+            if (backbufferComplete.Get())
             {
                 SwapBuffers();
                 polygons.Geometrys.Clear();
@@ -372,7 +372,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     return drawVertices;
                 }
 
-            if (!backbufferFillStart.Get() && !backbufferCompleat.Get())
+            if (!backbufferFillStart.Get() && !backbufferComplete.Get())
             {
                 backbufferFillStart.Set(true);
 
@@ -404,10 +404,10 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 lastSearchedPosition.Set(position);
 
                 backbufferFillStart.Set(false);
-                backbufferCompleat.Set(true);
+                backbufferComplete.Set(true);
             }
 
-            if (backbufferCompleat.Get())
+            if (backbufferComplete.Get())
             {
                 SwapBuffers();
                 polygons.Geometrys.Clear();
@@ -637,7 +637,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
             int swap = usedBackbuffer.Get();
             usedBackbuffer.Set(usedBuffer.Get());
             usedBuffer.Set(swap);
-            backbufferCompleat.Set(false);
+            backbufferComplete.Set(false);
         }
     }
 
@@ -645,7 +645,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
     /// Tree entry for one point: its position and the float offset of its 30 floats in the vertex
     /// array.
     /// </summary>
-    internal sealed class KdTreePonitElement : Point2DIndexable
+    internal sealed class KdTreePointElement : Point2DIndexable
     {
         private uint firstIndex;
         private Point2D position;
@@ -658,7 +658,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
             }
         }
 
-        public KdTreePonitElement(Point2D position, uint firstIndex) : base(position)
+        public KdTreePointElement(Point2D position, uint firstIndex) : base(position)
         {
             this.position = position;
             this.firstIndex = firstIndex;

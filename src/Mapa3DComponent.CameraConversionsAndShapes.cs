@@ -168,7 +168,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         /// Places a circle at the point's local scene position. The radius is passed through
         /// without scaling by dataScale.
         /// </summary>
-        private Circle3D Position2DToCricle3D(Position2D position, float radius, float sensor)
+        private Circle3D Position2DToCircle3D(Position2D position, float radius, float sensor)
         {
             UpdateReferencePositionIfNull(position);
 
@@ -626,18 +626,18 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 case NotifyCollectionChangedAction.Replace:
                     if (e.NewItems != null)
                     {
-                        foreach (var shapeLinha in e.NewItems.Cast<InformacaoShapePoligono>())
+                        foreach (var shapePoligono in e.NewItems.Cast<InformacaoShapePoligono>())
                         {
-                            (shapeLinha.Poligonos as INotifyCollectionChanged).CollectionChanged -= this.InformacaoShapePoligonoMutable_CollectionChanged;
+                            (shapePoligono.Poligonos as INotifyCollectionChanged).CollectionChanged -= this.InformacaoShapePoligonoMutable_CollectionChanged;
 
-                            shapeLinha.PropertyChanged -= InformacaoShapePoligonoMutable_PropertyChanged;
+                            shapePoligono.PropertyChanged -= InformacaoShapePoligonoMutable_PropertyChanged;
 
-                            (shapeLinha.Poligonos as INotifyCollectionChanged).CollectionChanged += InformacaoShapePoligonoMutable_CollectionChanged;
+                            (shapePoligono.Poligonos as INotifyCollectionChanged).CollectionChanged += InformacaoShapePoligonoMutable_CollectionChanged;
 
-                            shapeLinha.PropertyChanged += InformacaoShapePoligonoMutable_PropertyChanged;
+                            shapePoligono.PropertyChanged += InformacaoShapePoligonoMutable_PropertyChanged;
 
                             // The layer at NewStartingIndex is overwritten in place.
-                            this.SetPolygon(shapeLinha, e.NewStartingIndex);
+                            this.SetPolygon(shapePoligono, e.NewStartingIndex);
                         }
                     }
 

@@ -96,7 +96,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         /// enqueues one initial-load step, and then drains the queue. Steps that step enqueues
         /// (AddVehicle, AddImplement) run in the same drain, in FIFO order after it.
         /// </summary>
-        private void InitBidings()
+        private void InitBindings()
         {
             // Pending actions are dropped before the full rebuild, so nothing queued earlier runs
             // against the fresh state.
@@ -239,7 +239,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 // a previous implement do not leak into this one.
                 dataAux3d.Clear();
 
-                foreach (var sessao in controlador.Secoes)
+                foreach (var secaoControlador in controlador.Secoes)
                 {
                     // PosicoesCorpo is read as four (x, z) pairs, placed flat on Y = 0. A section
                     // needs at least 8 values or this indexing throws.
@@ -247,12 +247,12 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     {
                         LineCorners
                        = [
-                           new Vector3(sessao.PosicoesCorpo[0], 0, sessao.PosicoesCorpo[1]), // Ponto de Ligação Fundo
-                           new Vector3(sessao.PosicoesCorpo[2], 0, sessao.PosicoesCorpo[3]),
-                           new Vector3(sessao.PosicoesCorpo[4], 0, sessao.PosicoesCorpo[5]),
-                           new Vector3(sessao.PosicoesCorpo[6], 0, sessao.PosicoesCorpo[7]), // Ponto de Ligação Frente
+                           new Vector3(secaoControlador.PosicoesCorpo[0], 0, secaoControlador.PosicoesCorpo[1]), // Ponto de Ligação Fundo
+                           new Vector3(secaoControlador.PosicoesCorpo[2], 0, secaoControlador.PosicoesCorpo[3]),
+                           new Vector3(secaoControlador.PosicoesCorpo[4], 0, secaoControlador.PosicoesCorpo[5]),
+                           new Vector3(secaoControlador.PosicoesCorpo[6], 0, secaoControlador.PosicoesCorpo[7]), // Ponto de Ligação Frente
                             ],
-                        Ligacao = sessao.PontoDeLigacaoReferenciadoNoCorpo
+                        Ligacao = secaoControlador.PontoDeLigacaoReferenciadoNoCorpo
                     });
                 }
 
@@ -366,10 +366,10 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
                     for (int i = 0; i < controlador.Secoes.Count; i++)
                     {
-                        var sessao = controlador.Secoes[i];
+                        var secaoControlador = controlador.Secoes[i];
                         // The section's position at subscription time is captured. If sections are
                         // reordered later, status updates still use the old index.
-                        sessao.PropertyChanged += mapa3DComponent.SectionPropertyChange(controlador.Identidade, i);
+                        secaoControlador.PropertyChanged += mapa3DComponent.SectionPropertyChange(controlador.Identidade, i);
                     }
                 }
             }
@@ -400,8 +400,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
                                 for (int i = 0; i < controlador.Secoes.Count; i++)
                                 {
-                                    var sessao = controlador.Secoes[i];
-                                    sessao.PropertyChanged += SectionPropertyChange(controlador.Identidade, i);
+                                    var secaoControlador = controlador.Secoes[i];
+                                    secaoControlador.PropertyChanged += SectionPropertyChange(controlador.Identidade, i);
                                 }
 
                                 AddImplement(controlador);
@@ -471,7 +471,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
                 if (args.PropertyName == "Status")
                 {
-                    UpstateStatusSessao(identidadeControlador, indexSecao, secao.Status);
+                    UpdateSectionStatus(identidadeControlador, indexSecao, secao.Status);
                     if (!implements.TryGetValue(identidadeControlador, out var pivot))
                         return;
 
@@ -482,15 +482,15 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         });
 
         /// <summary>
-        /// Colours each child of the pivot: color2 (mostly green) when the flag is true, color1
-        /// (mostly red) when false. Children are matched to flags by enumeration order of the
-        /// ParentOf relationships. That order must match section order, and there must be no more
-        /// than 32 children.
+        /// Colours each child of the pivot: corLigado (mostly green) when the flag is true,
+        /// corDesligado (mostly red) when false. Children are matched to flags by enumeration order
+        /// of the ParentOf relationships. That order must match section order, and there must be no
+        /// more than 32 children.
         /// </summary>
         private void SetSections(Entity pivot, List<bool> status)
         {
-            Vector4 color1 = new Vector4(0.8f, 0.058973f, 0.033046f, 1);
-            Vector4 color2 = new Vector4(0.058973f, 0.8f, 0.033046f, 1);
+            Vector4 corDesligado = new Vector4(0.8f, 0.058973f, 0.033046f, 1);
+            Vector4 corLigado = new Vector4(0.058973f, 0.8f, 0.033046f, 1);
             int index = 0;
             // Find the pivot of implement and select the section
             ref var relationship = ref pivot.GetRelationships<ParentOf>();
@@ -499,11 +499,11 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
             {
                 if (status[index++])
                 {
-                    SetMeshesColor(kvValue.Key, color2);
+                    SetMeshesColor(kvValue.Key, corLigado);
                 }
                 else
                 {
-                    SetMeshesColor(kvValue.Key, color1);
+                    SetMeshesColor(kvValue.Key, corDesligado);
                 }
             }
         }
@@ -523,15 +523,15 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         /// Returns true only when the stored flag actually changed. Unknown controllers and
         /// unchanged values return false, so callers can skip recolouring.
         /// </summary>
-        private bool UpstateStatusSessao(IdentidadeDispositivoControlando identidadeControlador, int index, bool newStatusSessao)
+        private bool UpdateSectionStatus(IdentidadeDispositivoControlando identidadeControlador, int index, bool newStatus)
         {
-            if (!implementsStatus.TryGetValue(identidadeControlador, out var oldStatusSessao))
+            if (!implementsStatus.TryGetValue(identidadeControlador, out var statusSecoes))
                 return false;
 
-            if (oldStatusSessao[index] == newStatusSessao)
+            if (statusSecoes[index] == newStatus)
                 return false;
 
-            oldStatusSessao[index] = newStatusSessao;
+            statusSecoes[index] = newStatus;
 
             return true;
         }
@@ -574,9 +574,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                             for (int i = 0; i < indexes.Length; i++)
                             {
                                 int index = indexes[i];
-                                ControladorSecao sessao = (ControladorSecao)e.NewItems[i];
+                                ControladorSecao secaoControlador = (ControladorSecao)e.NewItems[i];
                                 // A null section counts as not working.
-                                if (UpstateStatusSessao(identidadeControlador, index, sessao != null ? sessao.Status : false))
+                                if (UpdateSectionStatus(identidadeControlador, index, secaoControlador != null ? secaoControlador.Status : false))
                                 {
                                     change = true;
                                 }
@@ -595,8 +595,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                             for (int i = 0; i < e.NewItems.Count; i++)
                             {
                                 int index = indexes[i];
-                                ControladorSecao sessao = (ControladorSecao)e.NewItems[i];
-                                if (UpstateStatusSessao(identidadeControlador, index, sessao != null ? sessao.Status : false))
+                                ControladorSecao secaoControlador = (ControladorSecao)e.NewItems[i];
+                                if (UpdateSectionStatus(identidadeControlador, index, secaoControlador != null ? secaoControlador.Status : false))
                                 {
                                     change = true;
                                 }
@@ -771,19 +771,19 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         /// </summary>
         private void InformacaoShapeLinhaMutablePropertyChanged(object sender, PropertyChangedEventArgs e, int index)
         {
-            var ieNew = (InformacaoShapeLinha)sender;
+            var infoShape = (InformacaoShapeLinha)sender;
 
             switch (e.PropertyName)
             {
                 case "Visivel":
                     // lines must already hold an entry at this index, or this throws.
-                    lines[index].Visible = ieNew.Visivel;
+                    lines[index].Visible = infoShape.Visivel;
                     break;
                 case "Legenda":
-                    lines[index].Legend = ieNew.Legenda;
+                    lines[index].Legend = infoShape.Legenda;
                     break;
                 case "Coluna":
-                    SetLine(ieNew, index);
+                    SetLine(infoShape, index);
                     break;
             }
         }

@@ -75,13 +75,13 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 						{
 							// The cast throws if an item is not a ShapeLinha. A null item passes
 							// the cast and is skipped by the check below.
-							ShapeLinha get = (ShapeLinha)e.NewItems[i]!;
-							if (get is not null)
+							ShapeLinha shapeLinha = (ShapeLinha)e.NewItems[i]!;
+							if (shapeLinha is not null)
 							{
 								// NewStartingIndex + i gives the item's position inside the layer,
 								// so a replace starting at 3 with two items updates geometries 3
 								// and 4.
-								this.ChangeLine(index, get.Linha, e.NewStartingIndex + i);
+								this.ChangeLine(index, shapeLinha.Linha, e.NewStartingIndex + i);
 							}
 						}
 					break;
@@ -239,7 +239,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
 			// The legend's paint size, scaled like the positions, becomes the circle radius. The
 			// raw sensor value is passed through with the point.
-			var point = Position2DToCricle3D(_positions[i], paint.Size * dataScale, sensor);
+			var point = Position2DToCircle3D(_positions[i], paint.Size * dataScale, sensor);
 
 			geometryLayer.Geometrys.Add(point);
 
@@ -278,7 +278,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 			var sensor = sensorsC[i].SensorsValue[indexSensor];
 
 			var paint = informacaoShapePonto!.Legenda!.GetPaint(sensor);
-			geometryLayer.Geometrys.Add(Position2DToCricle3D(_positions[i], paint.Size * dataScale, sensor));
+			geometryLayer.Geometrys.Add(Position2DToCircle3D(_positions[i], paint.Size * dataScale, sensor));
 		}
 
 		// Replaces the whole layer, so index must already exist in circles.
@@ -297,7 +297,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
 			// Each point keeps the radius and colour of the geometry at the same i. More points
 			// than existing geometries throws.
-			collection.Add(Position2DToCricle3D(position, circles[index].Geometrys[i].Radius, circles[index].Geometrys[i].Color.X));
+			collection.Add(Position2DToCircle3D(position, circles[index].Geometrys[i].Radius, circles[index].Geometrys[i].Color.X));
 
 		}
 
@@ -305,9 +305,9 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
 	}
 
-	public void ChangePoint(int index, Position2D position, int lineIdex)
+	public void ChangePoint(int index, Position2D position, int pointIndex)
 	{
-		circles[index].Geometrys[lineIdex] = Position2DToCricle3D(position, circles[index].Geometrys[lineIdex].Radius, circles[index].Geometrys[lineIdex].Color.X);
+		circles[index].Geometrys[pointIndex] = Position2DToCircle3D(position, circles[index].Geometrys[pointIndex].Radius, circles[index].Geometrys[pointIndex].Color.X);
 	}
 
 	public void RemovePointLayer(int index)
@@ -419,18 +419,18 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
 	}
 
-	public void ChangeLine(int index, GeoPolyLine2D polyline, int lineIdex)
+	public void ChangeLine(int index, GeoPolyLine2D polyline, int lineIndex)
 	{
 		var paint = new Paint(
-			lines[index].Geometrys[lineIdex].Thickness,
-			new Color((int)(255.999 * lines[index].Geometrys[lineIdex].Color.X),
-					  (int)(255.999 * lines[index].Geometrys[lineIdex].Color.Y),
-					  (int)(255.999 * lines[index].Geometrys[lineIdex].Color.Z),
-					  (int)(255.999 * lines[index].Geometrys[lineIdex].Color.W)));
+			lines[index].Geometrys[lineIndex].Thickness,
+			new Color((int)(255.999 * lines[index].Geometrys[lineIndex].Color.X),
+					  (int)(255.999 * lines[index].Geometrys[lineIndex].Color.Y),
+					  (int)(255.999 * lines[index].Geometrys[lineIndex].Color.Z),
+					  (int)(255.999 * lines[index].Geometrys[lineIndex].Color.W)));
 
-		// Only the geometry at lineIdex changes. Its thickness and colour come from the geometry
+		// Only the geometry at lineIndex changes. Its thickness and colour come from the geometry
 		// it replaces.
-		lines[index].Geometrys[lineIdex] = GeoPolyLineToPolyline3D(polyline, paint);
+		lines[index].Geometrys[lineIndex] = GeoPolyLineToPolyline3D(polyline, paint);
 	}
 
 	public void RemoveLineLayer(int index)

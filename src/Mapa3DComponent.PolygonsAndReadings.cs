@@ -116,15 +116,15 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
         this.polygons[index] = mainLayer;
     }
 
-    public void ChangePolygon(int index, GeoPolygon2D polygon, int lineIdex)
+    public void ChangePolygon(int index, GeoPolygon2D polygon, int polygonIndex)
     {
         // Keeps the sensor value held in Color.X of the shape being replaced, so only the outline
         // changes and the colour does not.
-        float sensorDatas = this.polygons[index].Geometrys[lineIdex].Color.X;
+        float sensorDatas = this.polygons[index].Geometrys[polygonIndex].Color.X;
         var shape = GeoPolygonToPolygon3D(polygon, sensorDatas);
         // Swaps a single geometry inside the existing layer rather than rebuilding the whole
         // layer.
-        polygons[index].Geometrys[lineIdex] = shape;
+        polygons[index].Geometrys[polygonIndex] = shape;
     }
 
     /// <summary>
@@ -198,39 +198,39 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
         });
     }
 
-    public void AddPolygonImutable(Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasIntermitente.Dados.TelemetriaIntermitente telemetriaIntermintete)
+    public void AddPolygonImutable(Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasIntermitente.Dados.TelemetriaIntermitente telemetriaIntermitente)
     {
-        if (telemetriaIntermintete is null) return;
+        if (telemetriaIntermitente is null) return;
 
-        var disp = DispositivosTrabalhandoPorAplicacao.First(e => e.Identidade == telemetriaIntermintete.Identidade.IdentidadeDispositivoAplicando);
+        var disp = DispositivosTrabalhandoPorAplicacao.First(e => e.Identidade == telemetriaIntermitente.Identidade.IdentidadeDispositivoAplicando);
 
         functionQueue.Enqueue(() =>
         {
-            var layer = layersTelemetryIntermittent[telemetriaIntermintete.Identidade.IdentidadeDispositivoAplicando];
+            var layer = layersTelemetryIntermittent[telemetriaIntermitente.Identidade.IdentidadeDispositivoAplicando];
 
-            var sensor = telemetriaIntermintete.ColecaoValorSensor.ListaSensores.FirstOrDefault(sensor => sensor.IdentidadeSensor == disp.ColecaoTelemetriaIntermitente.IdentidadeSensor);
+            var sensor = telemetriaIntermitente.ColecaoValorSensor.ListaSensores.FirstOrDefault(sensor => sensor.IdentidadeSensor == disp.ColecaoTelemetriaIntermitente.IdentidadeSensor);
 
             // The line width comes from the layer's paint size when the queued work runs.
-            var childPolyline = GeoEdgeToPolyline3D(telemetriaIntermintete.Geometria, layer.GetPaintSize(),
+            var childPolyline = GeoEdgeToPolyline3D(telemetriaIntermitente.Geometria, layer.GetPaintSize(),
                 sensor is null ? 0f : sensor.Valor);
 
             layer.AddPolyline(childPolyline);
         });
     }
 
-    public void AddPolygonImutable(Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasIntermitenteResumida.Dados.TelemetriaIntermitenteResumida telemetriaInterminteteResumida)
+    public void AddPolygonImutable(Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasIntermitenteResumida.Dados.TelemetriaIntermitenteResumida telemetriaIntermitenteResumida)
     {
-        if (telemetriaInterminteteResumida is null) return;
+        if (telemetriaIntermitenteResumida is null) return;
 
-        var disp = DispositivosTrabalhandoPorAplicacao.First(e => e.Identidade == telemetriaInterminteteResumida.Identidade.IdentidadeDispositivoAplicando);
+        var disp = DispositivosTrabalhandoPorAplicacao.First(e => e.Identidade == telemetriaIntermitenteResumida.Identidade.IdentidadeDispositivoAplicando);
 
         functionQueue.Enqueue(() =>
         {
-            var layer = layersTelemetryIntermittentSummarized[telemetriaInterminteteResumida.Identidade.IdentidadeDispositivoAplicando];
+            var layer = layersTelemetryIntermittentSummarized[telemetriaIntermitenteResumida.Identidade.IdentidadeDispositivoAplicando];
 
-            var sensor = telemetriaInterminteteResumida.ColecaoValorSensor.ListaSensores.FirstOrDefault(sensor => sensor.IdentidadeSensor == disp.ColecaoTelemetriaIntermitenteResumida.IdentidadeSensor);
+            var sensor = telemetriaIntermitenteResumida.ColecaoValorSensor.ListaSensores.FirstOrDefault(sensor => sensor.IdentidadeSensor == disp.ColecaoTelemetriaIntermitenteResumida.IdentidadeSensor);
 
-            foreach (var geo in telemetriaInterminteteResumida.Geometria)
+            foreach (var geo in telemetriaIntermitenteResumida.Geometria)
             {
                 // Every edge of the summarized geometry is drawn with the same sensor value and
                 // the layer's paint size.
@@ -328,10 +328,10 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
             Paint paint = informacaoShapePoligono.
                     Legenda.GetPaint(values[j].SensorsValue[i]);
 
-            var childPlyline = GeoPolygonToPoints(coords[j]);
+            var childPolyline = GeoPolygonToPoints(coords[j]);
 
             // Iterates over consecutive point pairs, so a shape with n points yields n-1 segments.
-            for (int k = 0; k < childPlyline.Length - 1; k++)
+            for (int k = 0; k < childPolyline.Length - 1; k++)
             {
                 Vector4 line_color = PaintToVector4(paint);
             }

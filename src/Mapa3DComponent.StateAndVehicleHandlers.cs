@@ -173,12 +173,12 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
     /// </summary>
     private void DispositivoTrabalhando_PropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
-        var entity = sender as DispositivoTrabalhando;
+        var dispositivoTrabalhando = sender as DispositivoTrabalhando;
 
-        if (entity != null)
+        if (dispositivoTrabalhando != null)
         {
-            UpdateDeviceData(entity.Identidade, entity.Status.StatusSensorPosicao.Posicao);
-            UpdateDeviceRotation(entity.Identidade, entity.Status.StatusSensorPosicao.Heading);
+            UpdateDeviceData(dispositivoTrabalhando.Identidade, dispositivoTrabalhando.Status.StatusSensorPosicao.Posicao);
+            UpdateDeviceRotation(dispositivoTrabalhando.Identidade, dispositivoTrabalhando.Status.StatusSensorPosicao.Heading);
             // The marker's transform only reaches the screen once a redraw is requested.
             InvalidateDraw();
         }
@@ -279,13 +279,13 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
         if (e.HasRelationship<ParentOf>())
         {
             // Taken by ref so the relationship buffer is read directly from the entity.
-            ref var childrens = ref e.GetRelationships<ParentOf>();
-            var enumerator = childrens.GetEnumerator();
+            ref var childRelationships = ref e.GetRelationships<ParentOf>();
+            var enumerator = childRelationships.GetEnumerator();
 
             while (enumerator.MoveNext())
             {
-                var children = enumerator.Current;
-                SetMeshesColor(children.Key, color);
+                var child = enumerator.Current;
+                SetMeshesColor(child.Key, color);
             }
         }
     }

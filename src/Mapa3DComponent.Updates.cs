@@ -58,8 +58,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         {
             lock (AtualizaMapa)
             {
-                DispositivoTrabalhandoPorAplicacao? disposDispositivo = DispositivosTrabalhandoPorAplicacao.FirstOrDefault(disp => disp.Identidade == telemetriaPontualResumida.Identidade.IdentidadeDispositivoAplicando);
-                if (disposDispositivo == null)
+                DispositivoTrabalhandoPorAplicacao? dispositivo = DispositivosTrabalhandoPorAplicacao.FirstOrDefault(disp => disp.Identidade == telemetriaPontualResumida.Identidade.IdentidadeDispositivoAplicando);
+                if (dispositivo == null)
                 {
                     return;
                 }
@@ -73,7 +73,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                         // The reading shown is the one whose sensor matches the device's punctual
                         // summarized telemetry sensor. If no reading matches, the point is still
                         // plotted with value 0.
-                        ValorSensor? sensor = telemetriaPontualResumida.ColecaoValorSensor.ListaSensores.FirstOrDefault(sensor => sensor.IdentidadeSensor == disposDispositivo.ColecaoTelemetriaPontualResumida.IdentidadeSensor);
+                        ValorSensor? sensor = telemetriaPontualResumida.ColecaoValorSensor.ListaSensores.FirstOrDefault(sensor => sensor.IdentidadeSensor == dispositivo.ColecaoTelemetriaPontualResumida.IdentidadeSensor);
                         // A summarized message carries a whole geometry, so every position in it
                         // becomes its own point with the same value.
                         foreach (var p in telemetriaPontualResumida.Geometria)
@@ -108,8 +108,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         {
             lock (AtualizaMapa)
             {
-                DispositivoTrabalhandoPorAplicacao? disposDispositivo = DispositivosTrabalhandoPorAplicacao.FirstOrDefault(disp => disp.Identidade == apontamentoAlarme.Identidade.IdentidadeDispositivoAplicando);
-                if (disposDispositivo == null)
+                DispositivoTrabalhandoPorAplicacao? dispositivo = DispositivosTrabalhandoPorAplicacao.FirstOrDefault(disp => disp.Identidade == apontamentoAlarme.Identidade.IdentidadeDispositivoAplicando);
+                if (dispositivo == null)
                 {
                     return;
                 }
@@ -118,7 +118,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     OnUiThread(() =>
                     {
                         KdTreeLayer layer = layersAlarmNotification[apontamentoAlarme.Identidade.IdentidadeDispositivoAplicando];
-                        ValorSensor? sensor = apontamentoAlarme.ColecaoValorSensor.ListaSensores.FirstOrDefault(sensor => sensor.IdentidadeSensor == disposDispositivo.ColecaoApontamentoAlarme.IdentidadeSensor);
+                        ValorSensor? sensor = apontamentoAlarme.ColecaoValorSensor.ListaSensores.FirstOrDefault(sensor => sensor.IdentidadeSensor == dispositivo.ColecaoApontamentoAlarme.IdentidadeSensor);
                         Position2D position = apontamentoAlarme.Geometria;
                         UpdateReferencePositionIfNull(position);
                         PositionUtm2D localUtmPosition = currentReferencePosition.ConvertGeoToUtm(position);
@@ -139,8 +139,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         {
             lock (AtualizaMapa)
             {
-                DispositivoTrabalhandoPorAplicacao? disposDispositivo = DispositivosTrabalhandoPorAplicacao.FirstOrDefault(disp => disp.Identidade == apontamentoAlarmeResumido.Identidade.IdentidadeDispositivoAplicando);
-                if (disposDispositivo == null)
+                DispositivoTrabalhandoPorAplicacao? dispositivo = DispositivosTrabalhandoPorAplicacao.FirstOrDefault(disp => disp.Identidade == apontamentoAlarmeResumido.Identidade.IdentidadeDispositivoAplicando);
+                if (dispositivo == null)
                 {
                     return;
                 }
@@ -220,18 +220,18 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 float y = (float)controlador.ConfiguracaoControlador.SessaoDeTrabalho.Deslocamento.X.Value * dataScale;
                 ObservableCollection<SessaoDeTrabalhoSecao> secoesTrabalho = controlador.ConfiguracaoControlador.SessaoDeTrabalho.Secoes;
                 ObservableCollection<ControladorSecao> secoesControlador = controlador.Secoes;
-                Entity veiro = vehicles[identidadeDispositivoControlando.IdentidadeDispositivo];
+                Entity veiculo = vehicles[identidadeDispositivoControlando.IdentidadeDispositivo];
                 Entity pivot = scene.CreateEntity("Pivot");
                 {
                     ref TransformComponent transformComponent = ref pivot.Get<TransformComponent>();
                     transformComponent.localTransform.Position = new Vector3(y, 0f, x);
                 }
-                scene.MakeParent(veiro, pivot);
+                scene.MakeParent(veiculo, pivot);
                 // Keeps each section's on/off state in the same order as the sections, so later
                 // updates can compare against it.
                 List<Boolean> estados = new List<Boolean>();
-                var ligado = new Vector4(0.8f, 0.058973f, 0.033046f, 1.0f);
-                var desligado = new Vector4(0.058973f, 0.8f, 0.033046f, 1.0f);
+                var corDesligado = new Vector4(0.8f, 0.058973f, 0.033046f, 1.0f);
+                var corLigado = new Vector4(0.058973f, 0.8f, 0.033046f, 1.0f);
                 // Assumes controlador.Secoes has at least as many entries as the work session
                 // sections. A shorter list throws on the index.
                 for (var i = 0; i < secoesTrabalho.Count; i++)
@@ -253,11 +253,11 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     }
                     if (secoesControlador[i].Status)
                     {
-                        SetMeshesColor(clone, desligado);
+                        SetMeshesColor(clone, corLigado);
                     }
                     else
                     {
-                        SetMeshesColor(clone, ligado);
+                        SetMeshesColor(clone, corDesligado);
                     }
                     scene.MakeParent(pivot, clone);
                 }

@@ -583,7 +583,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 		componentInitialized = true;
 
 		RenderSystem.TransformsUpdate(Scene.CurrentScene.Root);
-		InitBidings();
+		InitBindings();
 	}
 
 	/// <summary>
@@ -633,9 +633,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 		RendererCommand.DispatchTriangles(2);
 		gridShader.Unbind();
 
-		#region Render Vehicles
-		ref var camRef = ref camera.Get<Camera>();
-		var camTransRef = camera.Get<Apresentacao.Engine3D.SceneComponents.Components.TransformComponent>();
+		#region Render shapes and layers
 
 		// Depth testing is off so that the 2D shapes and layers draw in list order, each one over
 		// the previous. Polygons come first, then lines, telemetry, alarms and circles. Depth
@@ -648,7 +646,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
 			// Begin and End wrap each shape group, so each group can send its own legend to the
 			// shader.
-			PrimitiveRenderer.Begin(camRef, camTransRef.worldTransform);
+			PrimitiveRenderer.Begin(cam, camTransform.worldTransform);
 			polygons[j].SendLegend(PrimitiveRenderer.GetTriangleLinearLegendShader());
 
 			for (var i = 0; i < polygons[j].Geometrys.Count; i++)
@@ -664,7 +662,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 			if (lines[j].Visible is false)
 				continue;
 
-			PrimitiveRenderer.Begin(camRef, camTransRef.worldTransform);
+			PrimitiveRenderer.Begin(cam, camTransform.worldTransform);
 			lines[j].SendLegend(PrimitiveRenderer.GetTriangleLinearLegendShader());
 
 			for (var i = 0; i < lines[j].Geometrys.Count; i++)
@@ -677,7 +675,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
 		// The selected vehicle's ground position, as X and Z in world space, is passed to every
 		// layer. It is (0,0) when there is no selection or the vehicle is not in vehicles.
-		Vector2 screen = new Vector2(0, 0);
+		Vector2 vehiclePosition = new Vector2(0, 0);
 
 		if (SelectedVehicle is not null)
 		{
@@ -685,43 +683,43 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 			{
 				ref var vehicleTransformRef = ref vehicle.Get<Apresentacao.Engine3D.SceneComponents.Components.TransformComponent>();
 
-				screen = new Vector2(vehicleTransformRef.worldTransform.Position.X, vehicleTransformRef.worldTransform.Position.Z);
+				vehiclePosition = new Vector2(vehicleTransformRef.worldTransform.Position.X, vehicleTransformRef.worldTransform.Position.Z);
 			}
 			else
-				screen = new Vector2(0, 0);
+				vehiclePosition = new Vector2(0, 0);
 		}
 
 
 		foreach (var kpLayer in layersTelemetryContinues)
-			kpLayer.Value?.Draw(camRef, camTransRef.worldTransform, screen);
+			kpLayer.Value?.Draw(cam, camTransform.worldTransform, vehiclePosition);
 
 		foreach (var kpLayer in layersTelemetryContinuesSummarized)
-			kpLayer.Value?.Draw(camRef, camTransRef.worldTransform, screen);
+			kpLayer.Value?.Draw(cam, camTransform.worldTransform, vehiclePosition);
 
 		foreach (var kpLayer in layersTelemetryIntermittent)
-			kpLayer.Value?.Draw(camRef, camTransRef.worldTransform, screen);
+			kpLayer.Value?.Draw(cam, camTransform.worldTransform, vehiclePosition);
 
 		foreach (var kpLayer in layersTelemetryIntermittentSummarized)
-			kpLayer.Value?.Draw(camRef, camTransRef.worldTransform, screen);
+			kpLayer.Value?.Draw(cam, camTransform.worldTransform, vehiclePosition);
 
 		foreach (var kpLayer in layersTelemetryPunctual)
-			kpLayer.Value?.Draw(camRef, camTransRef.worldTransform, screen);
+			kpLayer.Value?.Draw(cam, camTransform.worldTransform, vehiclePosition);
 
 		foreach (var kpLayer in layersTelemetryPunctualSummarized)
-			kpLayer.Value?.Draw(camRef, camTransRef.worldTransform, screen);
+			kpLayer.Value?.Draw(cam, camTransform.worldTransform, vehiclePosition);
 
 		foreach (var kpLayer in layersAlarmNotification)
-			kpLayer.Value?.Draw(camRef, camTransRef.worldTransform, screen);
+			kpLayer.Value?.Draw(cam, camTransform.worldTransform, vehiclePosition);
 
 		foreach (var kpLayer in layersAlarmNotificationSummarized)
-			kpLayer.Value?.Draw(camRef, camTransRef.worldTransform, screen);
+			kpLayer.Value?.Draw(cam, camTransform.worldTransform, vehiclePosition);
 
 		for (var j = 0; j < circles.Count; j++)
 		{
 			if (circles[j].Visible is false)
 				continue;
 
-			PrimitiveRenderer.Begin(camRef, camTransRef.worldTransform);
+			PrimitiveRenderer.Begin(cam, camTransform.worldTransform);
 			circles[j].SendLegend(PrimitiveRenderer.GetTriangleLinearLegendShader());
 
 			for (var i = 0; i < circles[j].Geometrys.Count; i++)

@@ -37,9 +37,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         /// whole number of nozzles.
         /// </summary>
         private int[] numberOfSections = { 1, 2, 3, 6, 9, 18 };
-        private int currenctSectionCount;
+        private int currentSectionCount;
 
-        private List<Entity> spryers = new List<Entity>();
+        private List<Entity> sprayers = new List<Entity>();
 
         public override void OnCreate()
         {
@@ -49,10 +49,10 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
             rodasTraseiras = FindChildEntity(entity, "Rodas traseiras");
             // Nozzles are the entities whose names start with "Point", sorted by name so that
             // index order matches section order.
-            spryers = Scene.CurrentScene.FindEntitiesStartsWith(entity, "Point").OrderBy(f => f.Get<TagComponent>().Name).ToList();
-            for (int i = 0; i < spryers.Count; i++)
+            sprayers = Scene.CurrentScene.FindEntitiesStartsWith(entity, "Point").OrderBy(f => f.Get<TagComponent>().Name).ToList();
+            for (int i = 0; i < sprayers.Count; i++)
             {
-                var s = spryers[i];
+                var s = sprayers[i];
                 System.Diagnostics.Debug.WriteLine($"{s.Get<TagComponent>().Name}");
             }
             eixo = FindChildEntity(entity, "Eixo");
@@ -105,29 +105,29 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
             if (result)
             {
-                this.currenctSectionCount = sectionCount;
+                this.currentSectionCount = sectionCount;
                 return true;
             }
             else
             {
-                this.currenctSectionCount = 0;
+                this.currentSectionCount = 0;
                 return false;
             }
         }
 
         public void SetSection(int number, bool enable)
         {
-            if (currenctSectionCount != 0 && spryers.Count != 0)
+            if (currentSectionCount != 0 && sprayers.Count != 0)
             {
                 // For example, with 6 sections each section has 3 nozzles, so section 2 covers
                 // nozzles 6 to 8.
-                int secLen = 18 / currenctSectionCount;
+                int secLen = 18 / currentSectionCount;
                 int start = number * secLen;
                 // Assumes exactly 18 nozzles were found and that number is below the section
                 // count. Otherwise the index can go out of range.
                 for (int i = start; i < start + secLen; i++)
                 {
-                    spryers[i].Get<EmitterComponent>().Running = enable;
+                    sprayers[i].Get<EmitterComponent>().Running = enable;
                 }
             }
         }
