@@ -81,7 +81,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
             }
 
             // Wraps modulo 3, so after 2 the value returns to 0.
-            this.currentCursor = (this.currentCursor + 1) % (2 + 1);
+            this.currentCursor = (this.currentCursor + 1) % 3;
         }
 
         /// <summary>

@@ -295,7 +295,6 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
                 implements.Clear();
                 implementsStatus.Clear();
-                return;
             });
         }
 
@@ -310,7 +309,6 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
                 implements.Clear();
                 implementsStatus.Clear();
-                return;
             });
         }
 
@@ -394,7 +392,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                         {
                             foreach (var newItem in e.NewItems)
                             {
-                                Controlador controlador = ((Controlador)newItem);
+                                Controlador controlador = (Controlador)newItem;
 
                                 ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged += OnSecoesControlador_CollectionChanged(controlador.Identidade);
 
@@ -699,7 +697,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                         {
                             foreach (var newItem in e.NewItems)
                             {
-                                InformacaoShapeLinha line = ((InformacaoShapeLinha)newItem);
+                                InformacaoShapeLinha line = (InformacaoShapeLinha)newItem;
 
                                 // Remove
                                 ((INotifyCollectionChanged)line.Linhas).CollectionChanged -= InformacaoShapeLinhaMutable_CollectionChanged;
@@ -729,7 +727,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                         {
                             foreach (var newItem in e.NewItems)
                             {
-                                InformacaoShapeLinha line = ((InformacaoShapeLinha)newItem);
+                                InformacaoShapeLinha line = (InformacaoShapeLinha)newItem;
 
                                 // Remove
                                 ((INotifyCollectionChanged)line.Linhas).CollectionChanged -= InformacaoShapeLinhaMutable_CollectionChanged;

@@ -124,7 +124,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 	{
 		// Calls made before the scene exists are dropped and the position is not kept, so the
 		// caller must set it again once the component is initialized.
-		if (!componentInitialized) return; // 🚀 Skip if scene is not ready
+		if (!componentInitialized) return;
 
 		// The first position received becomes the map origin. All later positions are placed
 		// relative to it.
@@ -151,7 +151,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
 	public void SetPointBPosition(Position2D position)
 	{
-		if (!componentInitialized) return; // 🚀 Skip if scene is not ready
+		if (!componentInitialized) return;
 
 		this.UpdateReferencePositionIfNull(position);
 
@@ -169,7 +169,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
 	public void SetFlagPosition(Position2D position)
 	{
-		if (!componentInitialized) return; // 🚀 Skip if scene is not ready
+		if (!componentInitialized) return;
 
 		this.UpdateReferencePositionIfNull(position);
 
@@ -225,8 +225,8 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
 		// Positions and sensors come from the same Pontos in the same order, so index i pairs a
 		// point with its own readings.
-		var _positions = positions.ToArray(); // Cast to not enumerate the offlinemapa twice;
-		GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Circle3D> geometryLayer = new GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Circle3D>(informacaoShapePonto.Legenda); ;
+		var _positions = positions.ToArray();
+		GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Circle3D> geometryLayer = new GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Circle3D>(informacaoShapePonto.Legenda);
 
 		var sensorsC = sensors.ToArray(); 
 
@@ -268,7 +268,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 		};
 
 
-		var _positions = positions.ToArray(); // Cast to not enumerate the offlinemapa twice;
+		var _positions = positions.ToArray();
 		var sensorsC = sensors.ToArray();
 
 		GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Circle3D> geometryLayer = new GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Circle3D>(informacaoShapePonto.Legenda);
@@ -287,13 +287,11 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
 	public void ChangePoint(Collection<Position2D> points, int index)
 	{
-		var _points = points.ToArray(); // Cast to not enumerate the offlinemapa twice;
-
 		Collection<Apresentacao.Engine3D.Geometry.Circle3D> collection = new Collection<Apresentacao.Engine3D.Geometry.Circle3D>();
 
-		for (int i = 0; i < _points.Length; i++)
+		for (int i = 0; i < points.Count; i++)
 		{
-			var position = _points[i];
+			var position = points[i];
 
 			// Each point keeps the radius and colour of the geometry at the same i. More points
 			// than existing geometries throws.
@@ -340,8 +338,8 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 			_ => 0
 		};
 
-		var _positions = positions.ToArray(); // Cast to not enumerate the offlinemapa twice;
-		GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Polyline3D> geometryLayer = new GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Polyline3D>(informacaoShapeLinha.Legenda); ;
+		var _positions = positions.ToArray();
+		GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Polyline3D> geometryLayer = new GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Polyline3D>(informacaoShapeLinha.Legenda);
 
 		var sensorsC = sensors.ToArray();
 
@@ -376,7 +374,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 			_ => 0
 		};
 
-		var _positions = positions.ToArray(); // Cast to not enumerate the offlinemapa twice;
+		var _positions = positions.ToArray();
 		var sensorsC = sensors.ToArray();
 		GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Polyline3D> geometryLayer = new GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Polyline3D>(informacaoShapeLinha.Legenda);
 		
@@ -394,12 +392,10 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 	public void ChangeLine(Collection<GeoPolyLine2D> polylines, int index)
 	{
 
-		var _polylines = polylines.ToArray(); // Cast to not enumerate the offlinemapa twice;
-
 		Collection<Apresentacao.Engine3D.Geometry.Polyline3D> collection = new Collection<Apresentacao.Engine3D.Geometry.Polyline3D>();
 
 
-		for (int i = 0; i < _polylines.Length; i++)
+		for (int i = 0; i < polylines.Count; i++)
 		{
 			// Colour channels stored from 0 to 1 are scaled to 0–255. Multiplying by 255.999 and
 			// truncating makes 1.0 give 255 and 0.5 give 127.
@@ -410,7 +406,7 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 						  (int)(255.999 * lines[index].Geometrys[i].Color.Z),
 						  (int)(255.999 * lines[index].Geometrys[i].Color.W)));
 
-			collection.Add(GeoPolyLineToPolyline3D(_polylines[i], paint));
+			collection.Add(GeoPolyLineToPolyline3D(polylines[i], paint));
 
 		}
 

@@ -97,18 +97,16 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
     public void ChangePolygon(System.Collections.ObjectModel.Collection<GeoPolygon2D> polygons, int index)
     {
-        var coordData = polygons.ToArray();
-
         GeometryLayerMutable<Polygon3D> mainLayer = new(this.polygons[index].Legend);
 
-        for (int i = 0; i < coordData.Length; i++)
+        for (int i = 0; i < polygons.Count; i++)
         {
             // The new outline reuses the colour value stored in the old shape's Color.X. The
             // incoming collection must be no longer than the layer's current geometry list, or the
             // indexer throws.
             var sensorDatas = this.polygons[index].Geometrys[i].Color.X;
 
-            var shape = GeoPolygonToPolygon3D(coordData[i], sensorDatas);
+            var shape = GeoPolygonToPolygon3D(polygons[i], sensorDatas);
 
             mainLayer.Geometrys.Add(shape);
         }

@@ -52,10 +52,9 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia {
             // early return below.
             var colecao = (ColecaoTelemetriaIntermitente)sender;
             if (colecao == null) return;
-            KdTreeLayer? layer = null;
             // TryGetValue leaves layer null when no layer is registered yet for this Identidade.
             // That decides below whether visibility is set now or deferred.
-            layersTelemetryIntermittent.TryGetValue(colecao.Identidade, out layer);
+            layersTelemetryIntermittent.TryGetValue(colecao.Identidade, out KdTreeLayer? layer);
             switch (e.PropertyName) {
                 case nameof(colecao.Visivel):
                     // With no layer yet, the change is queued. The lookup and the read of Visivel
@@ -137,8 +136,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia {
             // A hard cast: only a null sender reaches the return, and another type throws.
             var colecao = (ColecaoTelemetriaIntermitenteResumida)sender;
             if (colecao == null) return;
-            KdTreeLayer? layer = null;
-            layersTelemetryIntermittentSummarized.TryGetValue(colecao.Identidade, out layer);
+            layersTelemetryIntermittentSummarized.TryGetValue(colecao.Identidade, out KdTreeLayer? layer);
             switch (e.PropertyName) {
                 case nameof(colecao.Visivel):
                     // Deferred when no layer exists yet. The queued action looks the layer up
@@ -208,8 +206,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia {
             // A hard cast: another sender type throws, and only null returns early.
             var colecao = (ColecaoTelemetriaPontual)sender;
             if (colecao == null) return;
-            KdTreeLayer? layer = null;
-            layersTelemetryPunctual.TryGetValue(colecao.Identidade, out layer);
+            layersTelemetryPunctual.TryGetValue(colecao.Identidade, out KdTreeLayer? layer);
             switch (e.PropertyName) {
                 case nameof(colecao.Visivel):
                     // Deferred when the layer is not registered yet. The lookup runs again when
@@ -279,8 +276,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia {
             // A hard cast: only a null sender returns early.
             var colecao = (ColecaoTelemetriaPontualResumida)sender;
             if (colecao == null) return;
-            KdTreeLayer? layer = null;
-            layersTelemetryPunctualSummarized.TryGetValue(colecao.Identidade, out layer);
+            layersTelemetryPunctualSummarized.TryGetValue(colecao.Identidade, out KdTreeLayer? layer);
             switch (e.PropertyName) {
                 case nameof(colecao.Visivel):
                     // Queued when no layer exists yet. Visivel is read when the action runs.

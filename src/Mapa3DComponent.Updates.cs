@@ -76,9 +76,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                         ValorSensor? sensor = telemetriaPontualResumida.ColecaoValorSensor.ListaSensores.FirstOrDefault(sensor => sensor.IdentidadeSensor == dispositivo.ColecaoTelemetriaPontualResumida.IdentidadeSensor);
                         // A summarized message carries a whole geometry, so every position in it
                         // becomes its own point with the same value.
-                        foreach (var p in telemetriaPontualResumida.Geometria)
+                        foreach (Position2D position in telemetriaPontualResumida.Geometria)
                         {
-                            Position2D position = p;
                             // The first position ever seen becomes the local origin, so every
                             // later point is measured in metres from it.
                             UpdateReferencePositionIfNull(position);

@@ -43,7 +43,6 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
         public override void OnCreate()
         {
-            ref TagComponent tag = ref Get<TagComponent>();
             PrintEntityTree(entity);
             rodasFrontais = FindChildEntity(entity, "Rodas frontais");
             rodasTraseiras = FindChildEntity(entity, "Rodas traseiras");

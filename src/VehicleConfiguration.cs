@@ -55,9 +55,6 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     {
                         Entity item = entities[i];
                         item.Add(new EmitterComponent() { Emitter = new Solribex.Apresentacao.Engine3D.Renderer.Emitter(50) });
-                        // The entity is read again from the list after each Add because the Get
-                        // calls take refs to the component that was just added.
-                        item = entities[i];
                         ref EmitterComponent emitter = ref item.Get<EmitterComponent>();
                         emitter.Color = new Vector4(1.0f);
                         emitter.MinPosition = new Vector3(0.0f);
@@ -73,11 +70,10 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                         emitter.Running = false;
                         emitter.Visible = false;
 
-                        item = entities[i];
                         ref TransformComponent transform = ref item.Get<TransformComponent>();
                         // A pitch of pi flips the node upside down, so the emitter's upward
                         // velocity (Y from 1.0 to 1.2) points down, out of the nozzle.
-                        transform.localTransform.Rotation = Quaternion.CreateFromYawPitchRoll(0.0f, 3.1415927f, 0.0f);
+                        transform.localTransform.Rotation = Quaternion.CreateFromYawPitchRoll(0.0f, MathF.PI, 0.0f);
                     }
                     scene.SetVisible(vehicle, false);
                     break;
