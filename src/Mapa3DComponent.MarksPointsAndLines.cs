@@ -47,13 +47,13 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 					// Only the new items are rebuilt. ChangeLine reuses the thickness and colour
 					// of the existing geometry at the same position, so the layer at index must
 					// already hold at least as many geometries as were added.
-					Collection<GeoPolyLine2D> geoPolyLine2s = new();
+					Collection<GeoPolyLine2D> geoPolyLines = new();
 
 					if (e.NewItems != null)
 						foreach (var informacao in e.NewItems.Cast<ShapeLinha>())
-							geoPolyLine2s.Add(informacao.Linha);
+							geoPolyLines.Add(informacao.Linha);
 
-					ChangeLine(geoPolyLine2s, index);
+					ChangeLine(geoPolyLines, index);
 
 					break;
 				case NotifyCollectionChangedAction.Remove: // Foi removida a camada de linhas.
@@ -225,21 +225,21 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 
 		// Positions and sensors come from the same Pontos in the same order, so index i pairs a
 		// point with its own readings.
-		var _positions = positions.ToArray();
+		var positionArray = positions.ToArray();
 		GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Circle3D> geometryLayer = new GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Circle3D>(informacaoShapePonto.Legenda);
 
-		var sensorsC = sensors.ToArray(); 
+		var sensorArray = sensors.ToArray(); 
 
-		for (int i = 0; i < _positions.Length; i++)
+		for (int i = 0; i < positionArray.Length; i++)
 		{
-			var sensor = sensorsC[i].SensorsValue[indexSensor];
+			var sensor = sensorArray[i].SensorsValue[indexSensor];
 
 			// Legenda is dereferenced without a check, so a null legend throws here.
 			var paint = informacaoShapePonto!.Legenda!.GetPaint(sensor);
 
 			// The legend's paint size, scaled like the positions, becomes the circle radius. The
 			// raw sensor value is passed through with the point.
-			var point = Position2DToCircle3D(_positions[i], paint.Size * dataScale, sensor);
+			var point = Position2DToCircle3D(positionArray[i], paint.Size * dataScale, sensor);
 
 			geometryLayer.Geometrys.Add(point);
 
@@ -268,17 +268,17 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 		};
 
 
-		var _positions = positions.ToArray();
-		var sensorsC = sensors.ToArray();
+		var positionArray = positions.ToArray();
+		var sensorArray = sensors.ToArray();
 
 		GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Circle3D> geometryLayer = new GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Circle3D>(informacaoShapePonto.Legenda);
 
-		for (int i = 0; i < _positions.Length; i++)
+		for (int i = 0; i < positionArray.Length; i++)
 		{
-			var sensor = sensorsC[i].SensorsValue[indexSensor];
+			var sensor = sensorArray[i].SensorsValue[indexSensor];
 
 			var paint = informacaoShapePonto!.Legenda!.GetPaint(sensor);
-			geometryLayer.Geometrys.Add(Position2DToCircle3D(_positions[i], paint.Size * dataScale, sensor));
+			geometryLayer.Geometrys.Add(Position2DToCircle3D(positionArray[i], paint.Size * dataScale, sensor));
 		}
 
 		// Replaces the whole layer, so index must already exist in circles.
@@ -338,18 +338,18 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 			_ => 0
 		};
 
-		var _positions = positions.ToArray();
+		var positionArray = positions.ToArray();
 		GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Polyline3D> geometryLayer = new GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Polyline3D>(informacaoShapeLinha.Legenda);
 
-		var sensorsC = sensors.ToArray();
+		var sensorArray = sensors.ToArray();
 
-		for (int i = 0; i < _positions.Length; i++)
+		for (int i = 0; i < positionArray.Length; i++)
 		{
 			// The legend turns the reading in the selected column into thickness and colour for
 			// each line.
-			var paint = informacaoShapeLinha!.Legenda!.GetPaint(sensorsC[i].SensorsValue[indexSensor]);
+			var paint = informacaoShapeLinha!.Legenda!.GetPaint(sensorArray[i].SensorsValue[indexSensor]);
 
-			geometryLayer.Geometrys.Add(GeoPolyLineToPolyline3D(_positions[i], paint));
+			geometryLayer.Geometrys.Add(GeoPolyLineToPolyline3D(positionArray[i], paint));
 		}
 
 		// Appended, so the layer index matches its position in lines, which is the index the
@@ -374,15 +374,15 @@ public partial class Mapa3DComponent : GPUAcceleratedFramedComponent, IDisposabl
 			_ => 0
 		};
 
-		var _positions = positions.ToArray();
-		var sensorsC = sensors.ToArray();
+		var positionArray = positions.ToArray();
+		var sensorArray = sensors.ToArray();
 		GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Polyline3D> geometryLayer = new GeometryLayerMutable<Apresentacao.Engine3D.Geometry.Polyline3D>(informacaoShapeLinha.Legenda);
 		
-		for (int i = 0; i < _positions.Length; i++)
+		for (int i = 0; i < positionArray.Length; i++)
 		{
-			var paint = informacaoShapeLinha!.Legenda!.GetPaint(sensorsC[i].SensorsValue[indexSensor]);
+			var paint = informacaoShapeLinha!.Legenda!.GetPaint(sensorArray[i].SensorsValue[indexSensor]);
 
-			geometryLayer.Geometrys.Add(GeoPolyLineToPolyline3D(_positions[i], paint));
+			geometryLayer.Geometrys.Add(GeoPolyLineToPolyline3D(positionArray[i], paint));
 		}
 
 		// Index must already exist in lines; the whole layer is replaced.

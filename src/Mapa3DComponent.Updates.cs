@@ -228,7 +228,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                 scene.MakeParent(veiculo, pivot);
                 // Keeps each section's on/off state in the same order as the sections, so later
                 // updates can compare against it.
-                List<Boolean> estados = new List<Boolean>();
+                List<bool> estados = new List<bool>();
                 var corDesligado = new Vector4(0.8f, 0.058973f, 0.033046f, 1.0f);
                 var corLigado = new Vector4(0.058973f, 0.8f, 0.033046f, 1.0f);
                 // Assumes controlador.Secoes has at least as many entries as the work session

@@ -99,7 +99,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         }
 
         /// <summary>
-        /// returns true is the section count is fixed due to mechanical fact of the imlement
+        /// Returns true if the section count is fixed by the mechanics of the implement.
         /// </summary>
         public bool FixedSectionCount()
         {
