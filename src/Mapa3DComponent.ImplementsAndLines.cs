@@ -360,7 +360,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
             {
                 foreach (var controlador in newCollection)
                 {
-                    ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged += mapa3DComponent.OnSecoesControlador_CollectionChanged(controlador.Identidade);
+                    ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged += mapa3DComponent.SectionsCollectionChange(controlador.Identidade);
 
                     for (int i = 0; i < controlador.Secoes.Count; i++)
                     {
@@ -394,7 +394,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                             {
                                 Controlador controlador = (Controlador)newItem;
 
-                                ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged += OnSecoesControlador_CollectionChanged(controlador.Identidade);
+                                ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged += SectionsCollectionChange(controlador.Identidade);
 
                                 for (int i = 0; i < controlador.Secoes.Count; i++)
                                 {
@@ -411,7 +411,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
                     {
                         foreach (Controlador controlador in e.OldItems!)
                         {
-                            ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged -= OnSecoesControlador_CollectionChanged(controlador.Identidade);
+                            ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged -= SectionsCollectionChange(controlador.Identidade);
                             for (int i = 0; i < controlador.Secoes.Count; i++)
                                 controlador.Secoes[i].PropertyChanged -= SectionPropertyChange(controlador.Identidade, i);
                         }
@@ -424,8 +424,8 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
 
                         foreach (var controlador in Implements)
                         {
-                            ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged -= OnSecoesControlador_CollectionChanged(controlador.Identidade);
-                            ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged += OnSecoesControlador_CollectionChanged(controlador.Identidade);
+                            ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged -= SectionsCollectionChange(controlador.Identidade);
+                            ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged += SectionsCollectionChange(controlador.Identidade);
                             AddImplement(controlador);
                         }
                         break;
@@ -441,7 +441,7 @@ namespace Solribex.Maquina.Cadastro.Mapas3D.Avalonia
         /// eventCollectionHandlerDictionary. A later call for the same identity returns the stored
         /// handler, so it can be detached.
         /// </summary>
-        NotifyCollectionChangedEventHandler OnSecoesControlador_CollectionChanged(IdentidadeDispositivoControlando identidadeControlador)
+        NotifyCollectionChangedEventHandler SectionsCollectionChange(IdentidadeDispositivoControlando identidadeControlador)
         {
             NotifyCollectionChangedEventHandler eventCollection = new NotifyCollectionChangedEventHandler(
                 (object? sender, NotifyCollectionChangedEventArgs args) => { if (sender != null) OnSecoesControladorCollectionChanged(sender, args, identidadeControlador); })!;
